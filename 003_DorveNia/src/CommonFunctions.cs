@@ -34,6 +34,10 @@ namespace DorveNia
 
 			return rt;
 		}
+		public static Rectangle GetLineRect(Point from, Point to)
+		{
+			return GetLineRect(from,to,2);
+		}
 		///<!---------------------------------------------->
 		///<summary>change rect width and height to positive.</summary>
 		public static Rectangle NormalRect(Rectangle rt)

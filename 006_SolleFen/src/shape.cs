@@ -28,14 +28,14 @@ namespace SolleFen
 
 		/// <summary>
 		/// Looks for name.png in the current directory first, then under the install folder's
-		/// images\Shapes. If neither exists, no image is loaded.
+		/// images\shapes. If neither exists, no image is loaded.
 		/// </summary>
 		public Shape(string name)
 		{
 
 			string filename=name+".png";
 			if(!File.Exists(filename)){
-				filename=CommonFunctions.InstallPath+@"images\Shapes\"+filename;
+				filename=CommonFunctions.InstallPath+@"images\shapes\"+filename;
 			}
 			if(File.Exists( filename)){
 				FileStream fs=new FileStream(filename,FileMode.Open,FileAccess.Read);

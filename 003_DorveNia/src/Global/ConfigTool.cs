@@ -15,7 +15,7 @@ namespace DorveNia.Global
 		XmlDocument configDoc;
 		String configFile;
 		/// <summary>
-		/// A file that is missing both as given and under the install config folder still leaves
+		/// A file that is missing both as given and under the install Config folder still leaves
 		/// Valid true, holding an empty document.
 		/// </summary>
 		public ConfigTool (string configFileName)
@@ -31,8 +31,8 @@ namespace DorveNia.Global
 			if(!File.Exists(configFile))
 			{
 				// A relative name that can't be found is looked up under InstallPath plus
-				// "config\".
-				configFile = CommonFunctions.InstallPath + "config\\" + configFile;
+				// "Config\".
+				configFile = CommonFunctions.InstallPath + "Config\\" + configFile;
 			}
 			if(File.Exists(configFile))
 			{

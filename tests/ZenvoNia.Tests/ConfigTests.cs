@@ -1,0 +1,43 @@
+using System.IO;
+using DorveNia.Global;
+using DorveNia.SimpleConfig;
+using Xunit;
+
+namespace ZenvoNia.Tests
+{
+    public class ConfigTests
+    {
+        [Fact]
+        public void ConfigFileReadsSectionsAndSkipsComments()
+        {
+            string path = Path.GetTempFileName();
+            File.WriteAllText(path, "top=1\n' a comment\n[ui]\ntitle=Robot = fun\n[Empty]\n[Platform]\nInputCount=4\n");
+            ConfigFile cf = ConfigFile.Create(path);
+
+            Assert.Equal("1", cf.GetValue<string>("", "top"));
+            Assert.Equal("Robot = fun", cf.GetValue<string>("ui", "title"));
+            Assert.Equal(4, cf.GetValue<int>("Platform", "InputCount"));
+            Assert.Null(cf.GetValue<string>("ui", "splash"));
+            Assert.Equal(0, cf.GetValue<int>("Platform", "MotoCount"));
+            Assert.Null(cf.GetSection("Empty"));
+            Assert.Null(ConfigFile.Create(path + ".missing"));
+        }
+
+        [Fact]
+        public void ConfigToolReadsBackWhatItWrote()
+        {
+            string path = Path.GetTempFileName();
+            File.WriteAllText(path, "<PlatformConfiguration/>");
+            ConfigTool tool = new ConfigTool(path);
+            tool.WriteValue("Unit.Size", "120,50");
+            tool.WriteValue("Front.Pen.Width", 2.5);
+            tool.WriteValue("Count", 7);
+
+            ConfigTool again = new ConfigTool(path);
+            Assert.Equal("120,50", again.ReadValue("Unit.Size", null));
+            Assert.Equal(2.5, again.ReadValue("Front.Pen.Width", 1.0));
+            Assert.Equal(7, again.ReadValue("Count", 0));
+            Assert.Equal("none", again.ReadValue("Fonts.Note.Family", "none"));
+        }
+    }
+}
