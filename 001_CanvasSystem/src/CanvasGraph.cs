@@ -1677,7 +1677,7 @@ namespace CanvasSystem {
 
     public void Save() {
 
-      string sPath = DorveNia.CommonFunctions.InstallPath + "Programs\\";
+      string sPath = DorveNia.CommonFunctions.InstallPath + "programs\\";
 
       if (this.GraphPath != null && this.GraphPath.Length > 0) {
         sPath = this.GraphPath;
@@ -2301,7 +2301,7 @@ namespace CanvasSystem {
                 case InstructionType.InstEvent:
                 case InstructionType.InstInterrupt:
                   MessageBox.Show("Command \"" + unit.InstObject.InstType.Name + "\"can not be removed", "Remove");
-                  // This return leaves the method inside StartUpdate without a matching EndUpdate.
+                  this.EndUpdate();
                   return;
 
               }
@@ -2334,7 +2334,7 @@ namespace CanvasSystem {
         imgGraph = null;
       }
       //调整缓存
-      imgGraph = new Bitmap((int)(float)window.Width + 1, (int)(float)window.Height + 1, System.Drawing.Imaging.PixelFormat.Format16bppRgb555);
+      imgGraph = new Bitmap((int)(float)window.Width + 1, (int)(float)window.Height + 1, System.Drawing.Imaging.PixelFormat.Format32bppArgb);
       buffer = Graphics.FromImage(imgGraph);
       this.PrepareDC(buffer);
 

@@ -6,7 +6,6 @@ using System.Drawing;
 using System.Drawing.Drawing2D;
 using System.Windows.Forms;
 using DorveNia;
-using DorveNia.ServiceManage;
 using SolleFen;
 
 namespace CanvasSystem

@@ -191,6 +191,7 @@ namespace CanvasSystem
             sp.Name = name;
 
             l = _SourceItems.GetElementsByTagName("Item");
+            cg.RecordUndo = false;
             Dictionary<Guid,CanvasItem> pairs = new Dictionary<Guid,CanvasItem>();
 
             // First pass creates and registers every item so the second pass can resolve links by
@@ -231,6 +232,7 @@ namespace CanvasSystem
                     it.Pos = p2 ;
                 }
             }
+            cg.RecordUndo = true;
             cg.EndUpdate();
         }
     }

@@ -4,6 +4,7 @@ using System.Drawing;
 
 using SolleFen;
 using QuaviVio;
+using SystemInfomation = QuaviVio.SystemInfomation;
 
 namespace CanvasSystem
 {
@@ -360,10 +361,10 @@ namespace CanvasSystem
                     }
 
                     dc.DrawString(trueText, GlobalInfo.FontUnitText, GlobalInfo.FrontBrush,
-                                  shape.OutputPos(Pos, Shape.OutputStyle.OutputRight) + new Size(5, -15));
+                                  shape.OutputPos(Pos, Shape.OutputStyle.Sub) + new Size(5, -15));
 
                     dc.DrawString(falseText, GlobalInfo.FontUnitText, GlobalInfo.FrontBrush,
-                                  shape.OutputPos(Pos, Shape.OutputStyle.OutputStraight) + new Size(5, 5));
+                                  shape.OutputPos(Pos, Shape.OutputStyle.Main) + new Size(5, 5));
                 }
             }
         }
@@ -386,7 +387,7 @@ namespace CanvasSystem
         {
             get
             {
-                return shape.OutputPos(Pos, Shape.OutputStyle.OutputStraight);
+                return shape.OutputPos(Pos, Shape.OutputStyle.Main);
             }
         }
         
@@ -400,10 +401,10 @@ namespace CanvasSystem
                 // _bRightGo false puts the branch port on the left side of the shape.
                 if (!_bRightGo)
                 {
-                    return shape.OutputPos(Pos, Shape.OutputStyle.OutputLeft);
+                    return shape.OutputPos(Pos, Shape.OutputStyle.Jump);
                 }
                 else
-                    return shape.OutputPos(Pos, Shape.OutputStyle.OutputRight);
+                    return shape.OutputPos(Pos, Shape.OutputStyle.Sub);
             }
         }
 

@@ -5,6 +5,7 @@ using System.Windows.Forms;
 
 using SolleFen;
 using QuaviVio;
+using SystemInfomation = QuaviVio.SystemInfomation;
 
 namespace CanvasSystem
 {

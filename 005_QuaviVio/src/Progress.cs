@@ -140,7 +140,7 @@ namespace QuaviVio
             Instruction inst1 = null;
             Instruction inst2 = null;
 
-            InstClass liprogress = InstructionTypeBase.Instance.ClassByName("Progress");
+            InstClass liprogress = InstructionTypeBase.Instance.ClassByName("Progress boundary");
 
             if (liprogress == null)
                 return null;
@@ -364,7 +364,7 @@ namespace QuaviVio
         public bool Save(XmlElement eleParent)
         {
             // Always returns true. Throws if the start or end instruction is null.
-            XmlElement eleProgress = eleParent.OwnerDocument.CreateElement("TorlavanLabProgress");
+            XmlElement eleProgress = eleParent.OwnerDocument.CreateElement("ZenvoNiaProgress");
             eleParent.AppendChild(eleProgress);
 
             eleProgress.SetAttribute("Name", Name);

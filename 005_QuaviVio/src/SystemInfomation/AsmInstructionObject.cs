@@ -1,7 +1,5 @@
 using System;
 using System.Collections.Generic;
-using SyscoLab_III.DataInfomation;
-using SyscoLab_III.BasicType;
 
 namespace QuaviVio.SystemInfomation
 {

@@ -6,7 +6,7 @@ using DorveNia;
 namespace QuaviVio.SystemInfomation
 {
     /// <summary>
-    /// Singleton that holds the instruction set and target limits read from config\asmcode.cfg
+    /// Singleton that holds the instruction set and target limits read from Config\asmcode.cfg
     /// under the install path.
     /// </summary>
     public class AssembleSystem
@@ -35,12 +35,12 @@ namespace QuaviVio.SystemInfomation
         /// </summary>
         protected void init()
         {
-            if (!File.Exists(CommonFunctions.InstallPath + "config\\asmcode.cfg"))
+            if (!File.Exists(CommonFunctions.InstallPath + "Config\\asmcode.cfg"))
             {
                 throw new Exception("System load failed");
             }
             // The reader is never disposed, and it returns as soon as end of file is reached.
-            TextReader reader = new StreamReader(CommonFunctions.InstallPath + "config\\asmcode.cfg");
+            TextReader reader = new StreamReader(CommonFunctions.InstallPath + "Config\\asmcode.cfg");
             string strLine = null;
             while (true)
             {
