@@ -1163,8 +1163,10 @@ namespace CanvasSystem {
         Matrix matr = new Matrix();
         matr.Scale(_scale, _scale);
         // The region is in document units and is scaled into window pixels before it is
-        // invalidated; the caller's region is changed in place.
+        // invalidated; the caller's region is changed in place. It is kept inside the window,
+        // as Windows does: an empty new Region() is infinite, and Mono would paint all of it.
         rgn.Transform(matr);
+        rgn.Intersect(window.ClientRectangle);
         window.Invalidate(rgn);
       }
     }
@@ -2004,7 +2006,8 @@ namespace CanvasSystem {
     /// <param name="e">绘图参数对象</param>
     public void Window_OnPaint(object sender, PaintEventArgs e) {
 
-      if (e == null) return;
+      // Mono can paint an empty clip, and a bitmap of that size cannot be made.
+      if (e == null || e.ClipRectangle.Width == 0 || e.ClipRectangle.Height == 0) return;
 
 
       _tempDrawCounter++;

@@ -17,7 +17,7 @@ namespace AllaRia
             this.Font = new System.Drawing.Font("Courier", 9);
             this._strName = "";
             // Default folder until a file is loaded or saved.
-            this._strPath = CommonFunctions.InstallPath+"Programs";
+            this._strPath = CommonFunctions.InstallPath+"programs";
             // Unlike _strPath, this path is not built from InstallPath.
             this.SetSyntax(@"..\Config\SyntaxC.XML");
             base.ReadOnly = false;

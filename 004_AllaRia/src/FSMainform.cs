@@ -13,9 +13,9 @@ using ZenvoNiaUILib.Menus;
 using ZenvoNiaUILib.Controls.SyntaxHighlightingTextBox;
 using ZenvoNiaUILib.Docking;
 using ZenvoNiaUILib;
-using ZenvoNiaUILib.Panels;
 using AllaRia.Properties;
 using DorveNia;
+using SimpleConfig = DorveNia.SimpleConfig;
 
 namespace AllaRia
 {
@@ -1078,7 +1078,7 @@ namespace AllaRia
             {
                 
                 openDialog.InitialDirectory =CommonFunctions.InstallPath +
-                    "Programs";
+                    "programs";
             }
             else
             {
@@ -1191,7 +1191,7 @@ namespace AllaRia
                     sfd.InitialDirectory = cg.GraphPath;
                 else
                     sfd.InitialDirectory = CommonFunctions.InstallPath +
-                        @"Programs";
+                        @"programs";
                 sfd.Filter = "ZenvoNia File (*.gra)|*.gra";
                 sfd.RestoreDirectory = true;
                 // The suggested file name is the program name plus ".gra".
@@ -1199,7 +1199,9 @@ namespace AllaRia
 
                 if (sfd.ShowDialog() == DialogResult.OK)
                 {
-                    String filePath = sfd.FileName.ToLower();
+                    String filePath = sfd.FileName;
+                    // The program takes the file's name, and its folder, so Save writes there.
+                    cg.ProgramInstance.Name = Path.GetFileNameWithoutExtension(filePath);
                     cg.Save(filePath);
                     string path = filePath;
                     int nstart = path.LastIndexOfAny(new char[] { '\\', '/' });
@@ -1209,6 +1211,7 @@ namespace AllaRia
                         // separator leaves _lastDir unchanged.
                         path = path.Substring(0, nstart + 1);
                         _lastDir = path;
+                        cg.GraphPath = path;
                     }
                 }
                 return;
@@ -1379,7 +1382,7 @@ namespace AllaRia
 
                     try
                     {
-                        new ProgramCompile(code, ProgramCompile.Language.NorviraASM).ShowDialog();
+                        new ProgramCompile(code, ProgramCompile.Language.FuturestarASM).ShowDialog();
                     }
                     catch (Exception ex)
                     {
@@ -1421,7 +1424,11 @@ namespace AllaRia
                 if (cg != null)
                 {
                     Program program = cg.ProgramInstance;
-                    program.NewSub(NewSubDlg.SubName, NewSubDlg.Infomation, false);
+                    if (program.NewSub(NewSubDlg.SubName, NewSubDlg.Infomation, false) == null)
+                    {
+                        MessageBox.Show("The name \"" + NewSubDlg.SubName + "\" is in use.", "New Sub");
+                        return;
+                    }
                     Progress newProgress = program.GetProgress(NewSubDlg.SubName);
                     
                     int x = cg.ContentRect.Right+ 150;
@@ -1459,9 +1466,8 @@ namespace AllaRia
                 openDialog.RestoreDirectory = true;
                 if (openDialog.ShowDialog() == DialogResult.OK)
                 {
-                    // The imported config is loaded into the Robot of the active program, using a
-                    // lowercased path.
-                    RobotInfoStore.Load(openDialog.FileName.ToLower(), cg.ProgramInstance.Robot);
+                    // The imported config is loaded into the Robot of the active program.
+                    RobotInfoStore.Load(openDialog.FileName, cg.ProgramInstance.Robot);
                 }
             }
         }
@@ -1478,7 +1484,7 @@ namespace AllaRia
                 if (sfd.ShowDialog() == DialogResult.OK)
                 {
                     // Save the config
-                    RobotInfoStore.Save(sfd.FileName.ToLower(), cg.ProgramInstance.Robot);
+                    RobotInfoStore.Save(sfd.FileName, cg.ProgramInstance.Robot);
                 }
             }
         }
@@ -1614,9 +1620,7 @@ namespace AllaRia
 
         protected void OpenGraFile(String strFileName)
         {
-            // The path is lowercased before loading, so _lastDir and GraphPath are lowercase as
-            // well.
-            string uplocalFilePath = strFileName.ToLower();
+            string uplocalFilePath = strFileName;
             Program program = new Program("UnNamed");
             FSProgView view = new FSProgView(program);
             view.Canvas.RecordUndo = false;

@@ -8,6 +8,8 @@ using System.Windows.Forms;
 using QuaviVio;
 using DorveNia;
 using Downloader;
+using SystemInfomation = QuaviVio.SystemInfomation;
+using AssembleCompiler = QuaviVio.AssembleCompiler;
 
 namespace AllaRia
 {
@@ -246,7 +248,7 @@ namespace AllaRia
       string[] PortNames = BinaryDownloader.PortNames;
       // CodeView has to exist before InitializeComponent, which sets its properties and adds it to
       // Controls but never constructs it.
-      CodeView = new TorlavanLabUILib.Controls.SyntaxHighlightingTextBox.SyntaxEditor();
+      CodeView = new ZenvoNiaUILib.Controls.SyntaxHighlightingTextBox.SyntaxEditor();
       CodeView.Font = new Font("Courier", 9);
       InitializeComponent();
       // A relative path, so it resolves against the process's current directory.
@@ -430,7 +432,7 @@ namespace AllaRia
         #endregion
 
     private System.ComponentModel.IContainer components;
-    private TorlavanLabUILib.Controls.SyntaxHighlightingTextBox.SyntaxEditor CodeView;
+    private ZenvoNiaUILib.Controls.SyntaxHighlightingTextBox.SyntaxEditor CodeView;
 
     private ComboBox _ComSelect;
     private System.Windows.Forms.Button btnCancel;

@@ -84,7 +84,7 @@ namespace AllaRia
             string strImage = ConfigFile.Create(DorveNia.CommonFunctions.InstallPath + "Config\\ZenvoNia.ini").GetValue<string>("ui", "splash");
             strImage = DorveNia.CommonFunctions.InstallPath + "\\images\\ui\\" + strImage;
 			this.AutoScaleDimensions = new System.Drawing.SizeF(6F, 14F);
-			this.bmpCover = Image.FromFile(strImage);
+			this.bmpCover = Image.FromStream(File.OpenRead(strImage));
 			if(this.bmpCover==null)
 			{
                 this.BackgroundImage = AllaRia.Properties.Resources.splash;

@@ -1,6 +1,7 @@
 using System;
 using System.Windows.Forms;
 using System.Drawing;
+using System.IO;
 using DorveNia;
 using QuaviVio.SystemInfomation;
 using CanvasSystem;
@@ -47,9 +48,9 @@ namespace AllaRia
                 ilist.ColorDepth = ColorDepth.Depth24Bit;
                 // The order of these three images fixes their indices: 0 is a command, 1 a closed
                 // category and 2 an open category. Instruction icons are appended after them.
-                ilist.Images.Add(Bitmap.FromFile(CommonFunctions.InstallPath + @"images\ui\tree\Command.gif"));
-                ilist.Images.Add(Bitmap.FromFile(CommonFunctions.InstallPath + @"images\ui\tree\Close.gif"));
-                ilist.Images.Add(Bitmap.FromFile(CommonFunctions.InstallPath + @"images\ui\tree\Open.gif"));
+                ilist.Images.Add(Bitmap.FromStream(File.OpenRead(CommonFunctions.InstallPath + @"images\ui\tree\Command.gif")));
+                ilist.Images.Add(Bitmap.FromStream(File.OpenRead(CommonFunctions.InstallPath + @"images\ui\tree\Close.gif")));
+                ilist.Images.Add(Bitmap.FromStream(File.OpenRead(CommonFunctions.InstallPath + @"images\ui\tree\Open.gif")));
                 ilist.ImageSize = new Size(32, 32);
                 this.ImageList = ilist;
 

@@ -205,13 +205,13 @@ namespace QuaviVio
         #endregion
 
         /// <summary>
-        /// The type name, then the parameter values on the next line.
+        /// The type name and the parameter values, e.g. "Motor: Moto 0, 128".
         /// </summary>
         public override string ToString()
         {
             string str = _type.Name;
             for (int i = 0; i < _type.ParamCount; i++)
-                str += (i == 0 ? "\n" : ", ") + GetValueString(_type[i].Name);
+                str += (i == 0 ? ": " : ", ") + GetValueString(_type[i].Name);
             return str;
         }
 

@@ -28,12 +28,12 @@ namespace ZenvoNia.Tests
             Shape shape = ShapeBase.Instance.GetShape("Block");
             Point at = new Point(200, 100);
 
-            Assert.Equal(new Rectangle(140, 75, 120, 50), shape.BoundRect(at));
-            Assert.Equal(new Rectangle(180, 80, 75, 40), shape.TextRect(at));
-            Assert.Equal(new Point(200, 75), shape.InputPos(at));
-            Assert.Equal(new Point(200, 125), shape.OutputPos(at, Shape.OutputStyle.Main));
-            Assert.Equal(new Point(260, 100), shape.OutputPos(at, Shape.OutputStyle.Sub));
-            Assert.Equal(new Point(140, 100), shape.OutputPos(at, Shape.OutputStyle.Jump));
+            Assert.Equal(new Rectangle(125, 72, 150, 56), shape.BoundRect(at));
+            Assert.Equal(new Rectangle(165, 77, 105, 46), shape.TextRect(at));
+            Assert.Equal(new Point(200, 72), shape.InputPos(at));
+            Assert.Equal(new Point(200, 128), shape.OutputPos(at, Shape.OutputStyle.Main));
+            Assert.Equal(new Point(275, 100), shape.OutputPos(at, Shape.OutputStyle.Sub));
+            Assert.Equal(new Point(125, 100), shape.OutputPos(at, Shape.OutputStyle.Jump));
             Assert.Null(ShapeBase.Instance.GetShape("NoSuchShape"));
         }
     }

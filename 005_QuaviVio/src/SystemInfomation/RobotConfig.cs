@@ -97,7 +97,7 @@ namespace QuaviVio.SystemInfomation
         /// robot throws at once, not later on first edit.
         /// </summary>
         public InputPropertyDescriptor(RobotInfo ri, int id)
-            : base("Sensor propertires", null)
+            : base("Sensor propertires " + id, null)
         {
             if (ri == null)
             {
@@ -512,7 +512,7 @@ namespace QuaviVio.SystemInfomation
         private RobotInfo _robot;
         private int _id = 0;
         public OutputPropertyDescriptor(RobotInfo ri, int id)
-            : base("Output propertires", null)
+            : base("Output propertires " + id, null)
         {
             if (ri == null)
             {
@@ -601,7 +601,7 @@ namespace QuaviVio.SystemInfomation
         private RobotInfo _robot;
         private int _id = 0;
         public MotoPropertyDescriptor(RobotInfo ri, int id)
-            : base("Moto propertires", null)
+            : base("Moto propertires " + id, null)
         {
             if (ri == null)
             {
@@ -693,7 +693,7 @@ namespace QuaviVio.SystemInfomation
         private RobotInfo _robot;
         private int _id = 0;
         public GlobalPropertyDescriptor(RobotInfo ri, int id)
-            : base("Global variable Properties", null)
+            : base("Global variable Properties " + id, null)
         {
             if (ri == null)
             {
@@ -789,7 +789,7 @@ namespace QuaviVio.SystemInfomation
         private RobotInfo _robot;
         private int _id = 0;
         public LocalPropertyDescriptor(RobotInfo ri, int id)
-            : base("Global variable propertires", null)
+            : base("Global variable propertires " + id, null)
         {
             if (ri == null)
             {

@@ -1,0 +1,129 @@
+using System.Collections.Generic;
+using System.ComponentModel;
+using System.Windows.Forms;
+using AllaRia;
+using CanvasSystem;
+using DorveNia;
+using QuaviVio;
+using Xunit;
+
+namespace ZenvoNia.Tests
+{
+    public class WindowTests
+    {
+        static T Find<T>(Control parent, string text) where T : Control
+        {
+            foreach (Control c in parent.Controls)
+            {
+                if (c is T && (text == null || c.Text == text))
+                    return (T)c;
+                T found = Find<T>(c, text);
+                if (found != null)
+                    return found;
+            }
+            return null;
+        }
+
+        static ToolStripItem Tool(Form form, string name)
+        {
+            foreach (Control c in form.Controls[0].Controls)
+            {
+                foreach (Control strip in c.Controls)
+                {
+                    if (strip is ToolStrip && ((ToolStrip)strip).Items[name] != null)
+                        return ((ToolStrip)strip).Items[name];
+                }
+            }
+            return null;
+        }
+
+        [Fact]
+        public void MainWindowStartsWithALinkedProgramAndNamesNewOnes()
+        {
+            using (FSMainForm form = new FSMainForm())
+            {
+                Assert.Equal("Visual ZenvoNia for Smart Robot", form.Text);
+                TreeView tree = Find<UnitSelector>(form, null);
+                Assert.Equal(new[] { "Motion", "Output", "Sensor", "Control" },
+                    new List<TreeNode>(Cast(tree.Nodes)).ConvertAll(delegate(TreeNode n) { return n.Text; }));
+                Progress main = form.ActiveGraph.ProgramInstance.MainProgress;
+                Assert.Equal("UnNamed1", form.ActiveGraph.ProgramInstance.Name);
+                Assert.Same(main.InstEnd, main.InstStart.NextInst);
+
+                Tool(form, "btnNew").PerformClick();
+                Assert.Equal("UnNamed2", form.ActiveGraph.ProgramInstance.Name);
+                Assert.NotNull(form.PageByName("UnNamed2"));
+            }
+        }
+
+        static IEnumerable<TreeNode> Cast(TreeNodeCollection nodes)
+        {
+            foreach (TreeNode n in nodes)
+                yield return n;
+        }
+
+        [Fact]
+        public void PropertiesPanelEditsReachTheInstruction()
+        {
+            CanvasGraph canvas = Flow.NewCanvas();
+            ProgUnit motor = Flow.Insert(canvas, "Motor", Flow.Unit(canvas.ProgramInstance.MainProgress.InstStart).MainOutput);
+            PropertiesEditor editor = new PropertiesEditor();
+            PropertyGrid grid = Find<PropertyGrid>(editor, null);
+            int changed = 0;
+            editor.PropertyChanged += delegate { changed++; };
+
+            editor.Object = motor.InstObject;
+            PropertyDescriptorCollection props = TypeDescriptor.GetProperties(grid.SelectedObject);
+            Assert.Equal("Motor: Moto 0, 128", props["Command Infomation"].GetValue(grid.SelectedObject));
+            props["Speed"].SetValue(grid.SelectedObject, "200");
+            Assert.Throws<System.ArgumentOutOfRangeException>(delegate { props["Speed"].SetValue(grid.SelectedObject, "300"); });
+            Assert.Equal(new[] { "Moto 0", "Moto 1" }, props["Motor"].Converter.GetStandardValues());
+            props["Motor"].SetValue(grid.SelectedObject, "Moto 1");
+            Assert.Equal(new[] { 1, 200 }, motor.InstObject.Values);
+
+            editor.Object = canvas.ProgramInstance;
+            props = TypeDescriptor.GetProperties(grid.SelectedObject);
+            props["Moto propertires 1"].SetValue(grid.SelectedObject, "Right wheel");
+            Assert.Equal("Motor: Right wheel, 200", motor.InstObject.ToString());
+            Assert.Equal("UnNamed1", props["Name"].GetValue(grid.SelectedObject));
+        }
+
+        [Fact]
+        public void SubDeleteRemovesTheChosenSub()
+        {
+            CanvasGraph canvas = Flow.NewCanvas();
+            Program program = canvas.ProgramInstance;
+            Flow.AddBoundary(canvas, program.NewSub("Blink", "", false), 400);
+            Flow.AddBoundary(canvas, program.NewSub("Int", "Int", true), 700);
+
+            using (SubDelete dialog = new SubDelete(canvas))
+            {
+                dialog.Show();
+                ListBox list = Find<ListBox>(dialog, null);
+                Assert.Equal(new object[] { "Blink", "Int" }, new List<object>(Objects(list.Items)));
+                list.SelectedItem = "Int";
+                Find<Button>(dialog, "Delete").PerformClick();
+            }
+            Assert.Null(program.InterruptProgress);
+            Assert.NotNull(program.GetProgress("Blink"));
+        }
+
+        static IEnumerable<object> Objects(System.Collections.IEnumerable items)
+        {
+            foreach (object o in items)
+                yield return o;
+        }
+
+        [Fact]
+        public void ChoosingAnErrorSelectsItsBlock()
+        {
+            CanvasGraph canvas = Flow.NewCanvas();
+            ProgUnit call = Flow.Insert(canvas, "Sub Call", Flow.Unit(canvas.ProgramInstance.MainProgress.InstStart).MainOutput);
+            using (ErrorView view = new ErrorView(canvas, canvas.ProgramInstance.CheckError()))
+            {
+                Find<ListBox>(view, null).SelectedIndex = 0;
+                Assert.Equal(new List<CanvasItem> { call }, canvas.SelectedItems);
+            }
+        }
+    }
+}
