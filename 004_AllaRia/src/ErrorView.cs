@@ -105,10 +105,11 @@ namespace AllaRia
             string lString = errorList.Items[itemIndex].ToString();
             Rectangle colBounds = e.Bounds;
             Graphics g = e.Graphics;
+            // DrawBackground paints the highlight of a selected item; Mono's e.BackColor stays the
+            // list's colour, so filling with it hid the selected item's text.
             e.DrawBackground();
             SolidBrush bgBrush = new SolidBrush(e.BackColor);
             Brush lbBrush = new SolidBrush(e.ForeColor);
-            g.FillRectangle(bgBrush, colBounds);
             bool selected = e.State == DrawItemState.Focus;
             // draw focus rectangle
             if (selected)

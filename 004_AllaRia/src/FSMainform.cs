@@ -572,6 +572,15 @@ namespace AllaRia
             }
         }
 
+        /// <summary>
+        /// The right button opens the edit menu over a source editor, as over the canvas.
+        /// </summary>
+        private void editor_MouseUp(object sender, MouseEventArgs e)
+        {
+            if (e.Button == MouseButtons.Right)
+                Canvas_OnContentMenu(Cursor.Position);
+        }
+
         private void FSMainForm_KeyUp(object sender, KeyEventArgs e)
         {
             if (ActiveGraph != null && ActiveGraph.CurrentTool != null)
@@ -987,7 +996,17 @@ namespace AllaRia
             if(sender==this)
                 OnFileNewFlow();
             else
-                OnFileNewFlow();
+            {
+                FrmFileNew dlg = new FrmFileNew();
+                if (dlg.ShowDialog(this) != DialogResult.OK)
+                    return;
+                if (dlg.newFileType == FrmFileNew.NewFileType.Asm)
+                    OnFileNewASM();
+                else if (dlg.newFileType == FrmFileNew.NewFileType.C)
+                    OnFileNewC();
+                else
+                    OnFileNewFlow();
+            }
         }
       
         protected void OnFileNewASM()
@@ -998,6 +1017,7 @@ namespace AllaRia
 
             FSASMSourceEditor editor = new FSASMSourceEditor();
             editor.SelectionChanged += new EventHandler(editor_SelectionChanged);
+            editor.MouseUp += new MouseEventHandler(editor_MouseUp);
             TabPage page = new TabPage(UnnamedName);
             page.Controls.Add(editor);
 
@@ -1015,6 +1035,7 @@ namespace AllaRia
 
             FSCSourceEditor editor = new FSCSourceEditor();
             editor.SelectionChanged += new EventHandler(editor_SelectionChanged);
+            editor.MouseUp += new MouseEventHandler(editor_MouseUp);
             TabPage page = new TabPage(UnnamedName);
             page.Controls.Add(editor);
 
@@ -1547,6 +1568,7 @@ namespace AllaRia
                 return;
             }
             editor.SelectionChanged += new EventHandler(editor_SelectionChanged);
+            editor.MouseUp += new MouseEventHandler(editor_MouseUp);
             TabPage page = new TabPage(editor.ProgramName);
             page.Controls.Add(editor);            
             tabControl.TabPages.Add(page);
@@ -1577,6 +1599,7 @@ namespace AllaRia
                 return;
             }
             editor.SelectionChanged += new EventHandler(editor_SelectionChanged);
+            editor.MouseUp += new MouseEventHandler(editor_MouseUp);
             TabPage page = new TabPage(editor.ProgramName);
             page.Controls.Add(editor);
 

@@ -116,6 +116,21 @@ namespace ZenvoNia.Tests
         public static string CloseDialog(System.Action action)
         {
             string text = null;
+            OnDialog(action, delegate(Form f)
+            {
+                foreach (Control c in f.Controls)
+                    text += c.Text;
+                text += f.Text;
+                f.Close();
+            });
+            return text;
+        }
+
+        /// <summary>
+        /// Runs the action and answers the first dialog it opens as the user would.
+        /// </summary>
+        public static void OnDialog(System.Action action, System.Action<Form> answer)
+        {
             Timer timer = new Timer();
             timer.Interval = 50;
             timer.Tick += delegate
@@ -125,10 +140,7 @@ namespace ZenvoNia.Tests
                     if (f.Modal)
                     {
                         timer.Stop();
-                        foreach (Control c in f.Controls)
-                            text += c.Text;
-                        text += f.Text;
-                        f.Close();
+                        answer(f);
                         return;
                     }
                 }
@@ -136,7 +148,6 @@ namespace ZenvoNia.Tests
             timer.Start();
             action();
             timer.Stop();
-            return text;
         }
     }
 }

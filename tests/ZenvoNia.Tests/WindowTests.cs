@@ -11,7 +11,7 @@ namespace ZenvoNia.Tests
 {
     public class WindowTests
     {
-        static T Find<T>(Control parent, string text) where T : Control
+        internal static T Find<T>(Control parent, string text) where T : Control
         {
             foreach (Control c in parent.Controls)
             {
@@ -24,7 +24,7 @@ namespace ZenvoNia.Tests
             return null;
         }
 
-        static ToolStripItem Tool(Form form, string name)
+        internal static ToolStripItem Tool(Form form, string name)
         {
             foreach (Control c in form.Controls[0].Controls)
             {
@@ -50,7 +50,11 @@ namespace ZenvoNia.Tests
                 Assert.Equal("UnNamed1", form.ActiveGraph.ProgramInstance.Name);
                 Assert.Same(main.InstEnd, main.InstStart.NextInst);
 
-                Tool(form, "btnNew").PerformClick();
+                Flow.OnDialog(Tool(form, "btnNew").PerformClick, delegate(Form dialog)
+                {
+                    Find<ListView>(dialog, null).Items[0].Selected = true;
+                    Find<Button>(dialog, "OK").PerformClick();
+                });
                 Assert.Equal("UnNamed2", form.ActiveGraph.ProgramInstance.Name);
                 Assert.NotNull(form.PageByName("UnNamed2"));
             }
