@@ -303,37 +303,35 @@ namespace QuaviVio
             Program prog = _progress.OwnProgram;
             RobotInfo robot = prog.Robot;
             Platform pf = Platform.Instance;
-            string[] names = null;
+            Converter<int, string> name = null;
+            int count = 0;
             switch (param.Kind)
             {
                 case ParamKind.Enumerate:
-                    names = param.Choices;
-                    break;
+                    return param.Choices;
                 case ParamKind.Sub:
-                    names = prog._progresses.FindAll(delegate(Progress p) { return !p.IsINT; })
+                    return prog._progresses.FindAll(delegate(Progress p) { return !p.IsINT; })
                         .ConvertAll<string>(delegate(Progress p) { return p.Name; }).ToArray();
-                    break;
                 case ParamKind.Input:
-                    names = new string[pf.InputCount];
-                    for (int i = 0; i < names.Length; i++)
-                        names[i] = robot.GetInputName(i);
+                    count = pf.InputCount;
+                    name = robot.GetInputName;
                     break;
                 case ParamKind.Output:
-                    names = new string[pf.OutputCount];
-                    for (int i = 0; i < names.Length; i++)
-                        names[i] = robot.GetOutputName(i);
+                    count = pf.OutputCount;
+                    name = robot.GetOutputName;
                     break;
                 case ParamKind.Moto:
-                    names = new string[pf.MotoCount];
-                    for (int i = 0; i < names.Length; i++)
-                        names[i] = robot.GetMotoName(i);
+                    count = pf.MotoCount;
+                    name = robot.GetMotoName;
                     break;
                 case ParamKind.GlobalVar:
-                    names = new string[pf.GlobalVarCount];
-                    for (int i = 0; i < names.Length; i++)
-                        names[i] = robot.GetGlobalName(i);
+                    count = pf.GlobalVarCount;
+                    name = robot.GetGlobalName;
                     break;
             }
+            string[] names = new string[count];
+            for (int i = 0; i < count; i++)
+                names[i] = name(i);
             return names;
         }
 

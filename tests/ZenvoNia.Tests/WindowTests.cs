@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.ComponentModel;
+using System.Linq;
 using System.Windows.Forms;
 using AllaRia;
 using CanvasSystem;
@@ -45,7 +46,7 @@ namespace ZenvoNia.Tests
                 Assert.Equal("Visual ZenvoNia for Smart Robot", form.Text);
                 TreeView tree = Find<UnitSelector>(form, null);
                 Assert.Equal(new[] { "Motion", "Output", "Sensor", "Control" },
-                    new List<TreeNode>(Cast(tree.Nodes)).ConvertAll(delegate(TreeNode n) { return n.Text; }));
+                    tree.Nodes.Cast<TreeNode>().Select(n => n.Text));
                 Progress main = form.ActiveGraph.ProgramInstance.MainProgress;
                 Assert.Equal("UnNamed1", form.ActiveGraph.ProgramInstance.Name);
                 Assert.Same(main.InstEnd, main.InstStart.NextInst);
@@ -60,10 +61,28 @@ namespace ZenvoNia.Tests
             }
         }
 
-        static IEnumerable<TreeNode> Cast(TreeNodeCollection nodes)
+        [Fact]
+        public void SaveAsNamesTheProgramAndSaveWritesThereAgain()
         {
-            foreach (TreeNode n in nodes)
-                yield return n;
+            string dir = System.IO.Path.Combine(System.IO.Path.GetTempPath(), System.Guid.NewGuid().ToString("N"));
+            System.IO.Directory.CreateDirectory(dir);
+            using (FSMainForm form = new FSMainForm())
+            {
+                Flow.OnDialog(Tool(form, "btnSaveAs").PerformClick, delegate(Form dialog)
+                {
+                    Find<ComboBox>(dialog, "UnNamed1.gra").Text = System.IO.Path.Combine(dir, "Rover.gra");
+                    Find<Button>(dialog, "Save").PerformClick();
+                });
+                CanvasGraph canvas = form.ActiveGraph;
+                Assert.Equal("Rover", canvas.ProgramInstance.Name);
+                Assert.NotNull(form.PageByName("Rover"));
+
+                Flow.Insert(canvas, "Delay", Flow.Unit(canvas.ProgramInstance.MainProgress.InstStart).MainOutput);
+                Assert.True(canvas.UnSaved);
+                Tool(form, "btnSave").PerformClick();
+                Assert.False(canvas.UnSaved);
+                Assert.Contains("Delay", System.IO.File.ReadAllText(System.IO.Path.Combine(dir, "Rover.prg")));
+            }
         }
 
         [Fact]
@@ -104,18 +123,12 @@ namespace ZenvoNia.Tests
             {
                 dialog.Show();
                 ListBox list = Find<ListBox>(dialog, null);
-                Assert.Equal(new object[] { "Blink", "Int" }, new List<object>(Objects(list.Items)));
+                Assert.Equal(new object[] { "Blink", "Int" }, list.Items.Cast<object>());
                 list.SelectedItem = "Int";
                 Find<Button>(dialog, "Delete").PerformClick();
             }
             Assert.Null(program.InterruptProgress);
             Assert.NotNull(program.GetProgress("Blink"));
-        }
-
-        static IEnumerable<object> Objects(System.Collections.IEnumerable items)
-        {
-            foreach (object o in items)
-                yield return o;
         }
 
         [Fact]

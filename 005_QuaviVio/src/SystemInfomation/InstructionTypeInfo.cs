@@ -30,7 +30,7 @@ namespace QuaviVio.SystemInfomation
             _choices = ele.GetAttribute("Choices").Split(new char[] { ',' }, StringSplitOptions.RemoveEmptyEntries);
         }
 
-        internal static int ReadInt(XmlElement ele, string attr, int defaultValue)
+        private static int ReadInt(XmlElement ele, string attr, int defaultValue)
         {
             string str = ele.GetAttribute(attr);
             return str.Length == 0 ? defaultValue : Convert.ToInt32(str);
