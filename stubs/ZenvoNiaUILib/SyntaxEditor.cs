@@ -1,6 +1,7 @@
 // Stand-in for the UI library's syntax-highlighting editor, written from what the program
 // calls: a RichTextBox that colours the words a syntax file lists, loads and saves its text
-// and tells when that happens or the text is edited.
+// and tells when that happens or the text is edited. Paste, Undo and Redo work on the plain
+// text itself, as Mono's RTF paste and its undo give wrong text.
 using System;
 using System.Collections.Generic;
 using System.Drawing;
@@ -20,6 +21,10 @@ namespace ZenvoNiaUILib.Controls.SyntaxHighlightingTextBox
         private Regex _wordPattern = new Regex(@"\w+");
         private bool _saved = true;
         private bool _quiet;
+        private bool _stepping;
+        private string _last = "";
+        private Stack<string> _undo = new Stack<string>();
+        private Stack<string> _redo = new Stack<string>();
 
         public event OnFileEvent OnFileSaved;
         public event OnFileEvent OnFileLoaded;
@@ -71,6 +76,9 @@ namespace ZenvoNiaUILib.Controls.SyntaxHighlightingTextBox
             _quiet = true;
             Text = text;
             _quiet = false;
+            _last = Text;
+            _undo.Clear();
+            _redo.Clear();
             Colorize();
             _saved = true;
             if (OnFileLoaded != null)
@@ -99,10 +107,73 @@ namespace ZenvoNiaUILib.Controls.SyntaxHighlightingTextBox
             base.OnTextChanged(e);
             if (_quiet)
                 return;
+            if (!_stepping)
+            {
+                _undo.Push(_last);
+                _redo.Clear();
+            }
+            _last = Text;
             Colorize();
             _saved = false;
             if (OnContentChanged != null)
                 OnContentChanged();
+        }
+
+        /// <summary>
+        /// Puts the clipboard's text in place of the selection, as one step.
+        /// </summary>
+        public new void Paste()
+        {
+            if (Clipboard.ContainsText())
+                SelectedText = Clipboard.GetText();
+        }
+
+        public new void Undo()
+        {
+            if (_undo.Count > 0)
+                Step(_redo, _undo.Pop());
+        }
+
+        public new void Redo()
+        {
+            if (_redo.Count > 0)
+                Step(_undo, _redo.Pop());
+        }
+
+        /// <summary>
+        /// Keeps the text on the other stack and puts the caret after the part that changed.
+        /// </summary>
+        private void Step(Stack<string> keep, string text)
+        {
+            keep.Push(_last);
+            int end = 0;
+            while (end < text.Length && end < _last.Length && text[text.Length - 1 - end] == _last[_last.Length - 1 - end])
+                end++;
+            _stepping = true;
+            Text = text;
+            _stepping = false;
+            Select(text.Length - end, 0);
+        }
+
+        protected override bool ProcessCmdKey(ref Message msg, Keys keyData)
+        {
+            if (!ReadOnly)
+            {
+                switch (keyData)
+                {
+                    case Keys.Control | Keys.V:
+                    case Keys.Shift | Keys.Insert:
+                        Paste();
+                        return true;
+                    case Keys.Control | Keys.Z:
+                        Undo();
+                        return true;
+                    case Keys.Control | Keys.Y:
+                        Redo();
+                        return true;
+                }
+            }
+            return base.ProcessCmdKey(ref msg, keyData);
         }
 
         private void Colorize()

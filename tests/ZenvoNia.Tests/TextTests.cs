@@ -56,6 +56,29 @@ namespace ZenvoNia.Tests
         }
 
         [Fact]
+        public void EditorUndoesCutAndPastesPlainText()
+        {
+            using (FSASMSourceEditor editor = new FSASMSourceEditor())
+            {
+                string text = "start: MOTOR 0,200\n\tWAIT 10\n\tJON 1,start\n\tOFF 2\n\tEND";
+                editor.Text = text;
+                editor.Select(text.IndexOf("WAIT "), 5);
+                editor.Cut();
+                editor.Undo();
+                Assert.Equal(text, editor.Text);
+                editor.Redo();
+                Assert.Equal(text.Replace("WAIT ", ""), editor.Text);
+
+                editor.Select(editor.Text.IndexOf("MOTOR"), 5);
+                editor.Copy();
+                editor.AppendText("\n");
+                editor.Select(editor.TextLength, 0);
+                editor.Paste();
+                Assert.EndsWith("\tEND\nMOTOR", editor.Text);
+            }
+        }
+
+        [Fact]
         public void AsmErrorsPointAtTheirLinesAndTheListingGetsTheVector()
         {
             RichTextBox editor = new RichTextBox();
