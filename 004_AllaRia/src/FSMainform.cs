@@ -567,8 +567,7 @@ namespace AllaRia
             {
                 RichTextBox tb = (RichTextBox)sender;
                 int index =tb.SelectionStart;
-                // GetLineFromCharIndex is zero-based, so the first line shows as 0.
-                _labStatus.Text ="       Current Line      "+ tb.GetLineFromCharIndex(index);
+                _labStatus.Text ="       Current Line      "+ (tb.GetLineFromCharIndex(index) + 1);
             }
         }
 

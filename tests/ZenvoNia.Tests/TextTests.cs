@@ -35,11 +35,18 @@ namespace ZenvoNia.Tests
             using (FSMainForm form = new FSMainForm())
             {
                 MethodInfo open = typeof(FSMainForm).GetMethod("OpenFile", BindingFlags.Instance | BindingFlags.NonPublic);
-                File.WriteAllText(path, "start: ON 1\n\tJUMP start\n");
+                File.WriteAllText(path, "start: ON 1\n\tWAIT 10\n\tJUMP start\n");
                 open.Invoke(form, new object[] { path });
                 FSASMSourceEditor editor = form.ActiveASMSource;
                 Assert.Equal(name, form.PageByName(name).Text);
                 Assert.True(editor.Saved);
+
+                form.Show();
+                ToolStripItemCollection status = WindowTests.Find<StatusStrip>(form, null).Items;
+                editor.Select(editor.Text.IndexOf("JUMP"), 0);
+                Assert.EndsWith("Line      3", status[status.Count - 1].Text);
+                editor.Select(0, 0);
+                Assert.EndsWith("Line      1", status[status.Count - 1].Text);
 
                 editor.AppendText("\n\tOFF 1");
                 Assert.Equal(name + "*", editor.Parent.Text);
