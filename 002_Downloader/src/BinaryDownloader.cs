@@ -126,14 +126,20 @@ namespace Downloader
             // gets whole groups. Even input that ends on a group boundary gets one extra full
             // group of zeros, because iGroup was reset to 0. With iGroupLength 0 nothing is
             // padded.
-            while (iGroup < iGroupLength)
+            try
             {
-                WriteByte(0x00);
-                vDownloads.AddRange(Encode(0x00));
-                iGroup++;
-            }
-            {
+                while (iGroup < iGroupLength)
+                {
+                    WriteByte(0x00);
+                    vDownloads.AddRange(Encode(0x00));
+                    iGroup++;
+                }
                 Thread.Sleep((int)iGroupDelay);
+            }
+            catch (Exception ex)
+            {
+                _serialport.Close();
+                throw new Exception("Download failed-" + ex.Message);
             }
             listener.FinishStep();
             

@@ -196,7 +196,7 @@ namespace QuaviVio
                 if (i.View == null)
                     continue;
 
-                if (i.InstClass == InstructionType.SUBSTART || i.InstClass == InstructionType.MAINSTART)
+                if (i.InstClass == InstructionType.SUBSTART || i.InstClass == InstructionType.MAINSTART || i.InstClass == InstructionType.INTENTRY)
                 {
                     if (i.NextInst == null)
                     {

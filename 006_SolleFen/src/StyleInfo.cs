@@ -53,83 +53,83 @@ namespace SolleFen
 		public static Pen FrontPen    
 		{
 			get{return Instance.penFront;}
-			set{if(Instance.penFront!=null) Instance.penFront.Dispose();Instance.penFront=(Pen)value.Clone();Instance.OnGlobalChange();}
+			set{if(Instance.penFront!=null) Instance.penFront.Dispose();Instance.penFront=(Pen)value.Clone();if(Instance.OnGlobalChange!=null) Instance.OnGlobalChange();}
 		}
 
 		[System.ComponentModel.DisplayName("焦点画笔")]
 		public static Pen FocusPen    
 		{
 			get{return Instance.penFrontFocus;}
-			set{if(Instance.penFrontFocus!=null) Instance.penFrontFocus.Dispose();Instance.penFrontFocus=(Pen)value.Clone();Instance.OnGlobalChange();}
+			set{if(Instance.penFrontFocus!=null) Instance.penFrontFocus.Dispose();Instance.penFrontFocus=(Pen)value.Clone();if(Instance.OnGlobalChange!=null) Instance.OnGlobalChange();}
 		}
 
 		[System.ComponentModel.DisplayName("前景焦点画刷")]
 		public static Brush FocusBrush    
 		{
 			get{return Instance.brushFocus;}
-			set{if(Instance.brushFocus!=null) Instance.brushFocus.Dispose();Instance.brushFocus=(Brush)value.Clone();Instance.OnGlobalChange();}
+			set{if(Instance.brushFocus!=null) Instance.brushFocus.Dispose();Instance.brushFocus=(Brush)value.Clone();if(Instance.OnGlobalChange!=null) Instance.OnGlobalChange();}
 		}
 		[System.ComponentModel.DisplayName("选择状态画笔")]
 		public static Pen SelectPen    
 		{
 			get{return Instance.penFrontSelect;}
-			set{if(Instance.penFrontSelect!=null) Instance.penFrontSelect.Dispose();Instance.penFrontSelect=(Pen)value.Clone();Instance.OnGlobalChange();}
+			set{if(Instance.penFrontSelect!=null) Instance.penFrontSelect.Dispose();Instance.penFrontSelect=(Pen)value.Clone();if(Instance.OnGlobalChange!=null) Instance.OnGlobalChange();}
 		}
 
 		[System.ComponentModel.DisplayName("选择状态画刷")]
 		public static Brush SelectBrush    
 		{
 			get{return Instance.brushSelect;}
-			set{if(Instance.brushSelect!=null) Instance.brushSelect.Dispose();Instance.brushSelect=(Brush)value.Clone();Instance.OnGlobalChange();}
+			set{if(Instance.brushSelect!=null) Instance.brushSelect.Dispose();Instance.brushSelect=(Brush)value.Clone();if(Instance.OnGlobalChange!=null) Instance.OnGlobalChange();}
 		}
 
 		[System.ComponentModel.DisplayName("背景画笔")]
 		public static Pen BackPen    
 		{
 			get{return Instance.penBackground;}
-			set{if(Instance.penBackground!=null) Instance.penBackground.Dispose();Instance.penBackground=(Pen)value.Clone();Instance.OnGlobalChange();}
+			set{if(Instance.penBackground!=null) Instance.penBackground.Dispose();Instance.penBackground=(Pen)value.Clone();if(Instance.OnGlobalChange!=null) Instance.OnGlobalChange();}
 		}
 
 		[System.ComponentModel.DisplayName("前景画刷")]
 		public static Brush FrontBrush    
 		{
 			get{return Instance.brushFront;}
-			set{if(Instance.brushFront!=null) Instance.brushFront.Dispose();Instance.brushFront=(Brush)value.Clone();Instance.OnGlobalChange();}
+			set{if(Instance.brushFront!=null) Instance.brushFront.Dispose();Instance.brushFront=(Brush)value.Clone();if(Instance.OnGlobalChange!=null) Instance.OnGlobalChange();}
 		}
 
 		[System.ComponentModel.DisplayName("背景画刷")]
 		public static Brush BackBrush    
 		{
 			get{return Instance.brushBackground;}
-			set{if(Instance.brushBackground!=null) Instance.brushBackground.Dispose();Instance.brushBackground=(Brush)value.Clone();Instance.OnGlobalChange();}
+			set{if(Instance.brushBackground!=null) Instance.brushBackground.Dispose();Instance.brushBackground=(Brush)value.Clone();if(Instance.OnGlobalChange!=null) Instance.OnGlobalChange();}
 		}
 
 		[System.ComponentModel.DisplayName("前景字体")]
 		public  static Font FontUnitText    
 		{
 			get{return Instance.fontUnitText;}
-			set{if(Instance.fontUnitText!=null) Instance.fontUnitText.Dispose();Instance.fontUnitText=(Font)value.Clone();Instance.OnGlobalChange();}
+			set{if(Instance.fontUnitText!=null) Instance.fontUnitText.Dispose();Instance.fontUnitText=(Font)value.Clone();if(Instance.OnGlobalChange!=null) Instance.OnGlobalChange();}
 		}
 
 		[System.ComponentModel.DisplayName("标题字体")]
 		public static Font FontTitle     
 		{
 			get{return Instance.fontTitle;}
-			set{if(Instance.fontTitle!=null) Instance.fontTitle.Dispose();Instance.fontTitle=(Font)value.Clone();Instance.OnGlobalChange();}
+			set{if(Instance.fontTitle!=null) Instance.fontTitle.Dispose();Instance.fontTitle=(Font)value.Clone();if(Instance.OnGlobalChange!=null) Instance.OnGlobalChange();}
 		}
 
 		[System.ComponentModel.DisplayName("注释字体")]
 		public static Font FontNote     
 		{
 			get{return Instance.fontNote;}
-			set{if(Instance.fontNote!=null) Instance.fontNote.Dispose();Instance.fontNote=(Font)value.Clone();Instance.OnGlobalChange();}
+			set{if(Instance.fontNote!=null) Instance.fontNote.Dispose();Instance.fontNote=(Font)value.Clone();if(Instance.OnGlobalChange!=null) Instance.OnGlobalChange();}
 		}
 
 		[System.ComponentModel.Browsable(false)]
 		public static Size UnitSize     
 		{
 			get{return Instance.size;}
-			set{Instance.size=value;Instance.OnGlobalChange();}
+			set{Instance.size=value;if(Instance.OnGlobalChange!=null) Instance.OnGlobalChange();}
 		}
 		#endregion
 
@@ -145,21 +145,28 @@ namespace SolleFen
 
 			Color clr=ColorFromString((string)config.ReadValue("Front.Pen.Color","#000000"));
 			float width=(float)(double)config.ReadValue("Front.Pen.Width",1.0);
+			penFront.Dispose();
 			penFront=new Pen(clr,(float)width);
 
 			clr=ColorFromString((string)config.ReadValue("Front.Brush.Color","#101010"));
+			brushFront.Dispose();
 			brushFront=new SolidBrush(clr);
 
 
 			clr=ColorFromString((string)config.ReadValue("Background.Pen.Color","#C0C0C0"));
 			width=(float)(double)config.ReadValue("Background.Pen.Width",1.0);
+			penBackground.Dispose();
 			penBackground=new Pen(clr,width);
 
 			clr=ColorFromString((string)config.ReadValue("Background.Brush.Color","#000000"));
+			brushBackground.Dispose();
 			brushBackground=new SolidBrush(clr);
 
+			fontUnitText.Dispose();
 			fontUnitText=createFont(config,"Fonts.UnitType");
+			fontNote.Dispose();
 			fontNote=createFont(config,"Fonts.Note");
+			fontTitle.Dispose();
 			fontTitle=createFont(config,"Fonts.Title");
 
 			// Stored as "width,height", e.g. "120,50", parsed as a Point and turned into a Size.
@@ -229,7 +236,7 @@ namespace SolleFen
 
 		#region Convert to/from string functions
 		/// <summary>
-		/// Accepts "#RRGGBB", "r,g,b" or a colour name. Null gives black. Short hex is left-padded
+		/// Accepts "#RRGGBB", "r,g,b" or a colour name. Null or blank gives black. Short hex is left-padded
 		/// with zeros, so "#FF" becomes "0000FF". Longer hex keeps the first six digits, so
 		/// "#12345678" becomes "123456".
 		/// </summary>
@@ -238,6 +245,7 @@ namespace SolleFen
 			if(name==null) return Color.FromArgb(000,000,000);	
 
 			name=name.Trim();
+			if(name.Length==0) return Color.FromArgb(000,000,000);
 
 			if(name[0]=='#')
 			{
@@ -389,7 +397,8 @@ namespace SolleFen
 		}
 
 		/// <summary>
-		/// Parts are read as x,y,width,height. Fewer than four parts give an empty rectangle.
+		/// Parts are read as left,top,right,bottom, as RectToString writes them. Fewer than four
+		/// parts give an empty rectangle.
 		/// </summary>
 		public static Rectangle RectFromString(string value)
 		{
@@ -397,7 +406,7 @@ namespace SolleFen
 			string[] pt=value.Split(new char[]{','});  
 			if(pt.Length>3)
 			{
-				ret=new Rectangle(Convert.ToInt32(pt[0]),Convert.ToInt32(pt[1]),Convert.ToInt32(pt[2]),Convert.ToInt32(pt[3]));  
+				ret=Rectangle.FromLTRB(Convert.ToInt32(pt[0]),Convert.ToInt32(pt[1]),Convert.ToInt32(pt[2]),Convert.ToInt32(pt[3]));  
 			}
 			return ret;
 		}
@@ -439,6 +448,14 @@ namespace SolleFen
 			if(penFrontSelect != null) 
 			{
 				penFrontSelect.Dispose();
+			}
+			if(brushFocus != null) 
+			{
+				brushFocus.Dispose();
+			}
+			if(brushSelect != null) 
+			{
+				brushSelect.Dispose();
 			}
 			if(brushFront != null) 
 			{

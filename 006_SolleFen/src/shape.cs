@@ -38,14 +38,22 @@ namespace SolleFen
 				filename=CommonFunctions.InstallPath+@"images\shapes\"+filename;
 			}
 			if(File.Exists( filename)){
-				FileStream fs=new FileStream(filename,FileMode.Open,FileAccess.Read);
-				backimg=new Bitmap(fs);
-                // A zero-sized image counts as no image, so Draw outlines the bounds instead.
-                if (backimg.Height == 0 || backimg.Width == 0)
-                    backimg = null;
+				using(FileStream fs=new FileStream(filename,FileMode.Open,FileAccess.Read))
+				using(Bitmap img=new Bitmap(fs))
+				{
+					// A copy, so the file is closed. A zero-sized image counts as no image, so Draw
+					// outlines the bounds instead.
+					if (img.Height != 0 && img.Width != 0)
+						backimg = new Bitmap(img);
+				}
 			}
 			shapename=name;
 		}
+
+		/// <summary>
+		/// The image's size, or the unit size of the drawing style when there is no image.
+		/// </summary>
+		private Size ImageSize{get{return backimg!=null ? backimg.Size : GlobalInfo.UnitSize;}}
 
 		/// <summary>
 		/// location is the centre. For example, a 120x50 image at (200,100) gives a top-left of
@@ -54,13 +62,13 @@ namespace SolleFen
 		public Point TopLeft(Point location)
 		{
 			Size sz=new Size();
-			sz.Width=backimg.Size.Width/2;
-			sz.Height=backimg.Size.Height/2;
+			sz.Width=ImageSize.Width/2;
+			sz.Height=ImageSize.Height/2;
 			return location-sz;
 		}
 
 		public Rectangle BoundRect(Point location){
-			return new Rectangle(TopLeft(location),backimg.Size);
+			return new Rectangle(TopLeft(location),ImageSize);
 		}
 
 		public Rectangle IconRect(Point location)
@@ -132,17 +140,17 @@ namespace SolleFen
 		/// </summary>
 		public virtual Point InputPos(Point pos)
 		{
-			return new Point(pos.X,pos.Y-backimg.Size.Height/2);
+			return new Point(pos.X,pos.Y-ImageSize.Height/2);
 		}
 
 		public virtual Point OutputPos(Point pos,OutputStyle output)
 		{
 			if(output==OutputStyle.Main)
-				return new Point(pos.X,pos.Y+backimg.Size.Height/2);
+				return new Point(pos.X,pos.Y+ImageSize.Height/2);
 			else if(output==OutputStyle.Sub)
-				return new Point(pos.X+backimg.Size.Width/2,pos.Y);
+				return new Point(pos.X+ImageSize.Width/2,pos.Y);
 			else
-				return new Point(pos.X-backimg.Size.Width/2,pos.Y);
+				return new Point(pos.X-ImageSize.Width/2,pos.Y);
 		}
 		#endregion
 

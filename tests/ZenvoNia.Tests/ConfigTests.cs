@@ -32,11 +32,19 @@ namespace ZenvoNia.Tests
             tool.WriteValue("Unit.Size", "120,50");
             tool.WriteValue("Front.Pen.Width", 2.5);
             tool.WriteValue("Count", 7);
+            tool.WriteValue("Big", 5000000000L);
+            tool.WriteValue("Ports", new int[] { 1, 2, 3 });
+            tool.WriteValue("Widths", new double[] { 0.5, 2 });
+            tool.WriteValue("Names", new string[] { "Left", "Right" });
 
             ConfigTool again = new ConfigTool(path);
             Assert.Equal("120,50", again.ReadValue("Unit.Size", null));
             Assert.Equal(2.5, again.ReadValue("Front.Pen.Width", 1.0));
-            Assert.Equal(7, again.ReadValue("Count", 0));
+            Assert.Equal(7L, again.ReadValue("Count", 0));
+            Assert.Equal(5000000000L, again.ReadValue("Big", 0));
+            Assert.Equal(new long[] { 1, 2, 3 }, (long[])again.ReadValue("Ports", null));
+            Assert.Equal(new double[] { 0.5, 2 }, (double[])again.ReadValue("Widths", null));
+            Assert.Equal(new string[] { "Left", "Right" }, (string[])again.ReadValue("Names", null));
             Assert.Equal("none", again.ReadValue("Fonts.Note.Family", "none"));
         }
     }

@@ -20,6 +20,8 @@ namespace ZenvoNia.Tests
 
             Assert.Equal(new Point(120, 50), GlobalInfo.PointFromString("120,50"));
             Assert.Equal(new Point(), GlobalInfo.PointFromString("120"));
+            Rectangle rect = new Rectangle(10, 20, 120, 50);
+            Assert.Equal(rect, GlobalInfo.RectFromString(GlobalInfo.RectToString(rect)));
         }
 
         [Fact]
@@ -35,6 +37,17 @@ namespace ZenvoNia.Tests
             Assert.Equal(new Point(275, 100), shape.OutputPos(at, Shape.OutputStyle.Sub));
             Assert.Equal(new Point(125, 100), shape.OutputPos(at, Shape.OutputStyle.Jump));
             Assert.Null(ShapeBase.Instance.GetShape("NoSuchShape"));
+
+            // A shape without an image takes the unit size and is drawn as an outline.
+            Shape outline = new Shape("NoSuchShape");
+            Assert.Equal(new Rectangle(140, 75, 120, 50), outline.BoundRect(at));
+            Assert.Equal(new Point(200, 125), outline.OutputPos(at, Shape.OutputStyle.Main));
+            using (Bitmap bmp = new Bitmap(300, 200))
+            using (Graphics g = Graphics.FromImage(bmp))
+            {
+                outline.Draw(g, at, null, "Motor", DrawStyle.Regular);
+                Assert.Equal(GlobalInfo.FrontPen.Color.ToArgb(), bmp.GetPixel(140, 100).ToArgb());
+            }
         }
     }
 }

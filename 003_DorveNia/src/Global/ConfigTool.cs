@@ -106,9 +106,10 @@ namespace DorveNia.Global
 				dataType = "string";
 
 			String strValue = element.InnerText;
-			// Array values split on '\n'. WriteValue joins number and float arrays with ',', so
-			// those arrays read back as one token that won't convert.
-			String[] strArray = strValue.Split('\n');
+			// WriteValue ends each item of an array with '\n' (strings) or ',' (numbers and floats).
+			char separator = dataType == "stringarray" ? '\n' : ',';
+			String arrayText = strValue.EndsWith(separator.ToString()) ? strValue.Substring(0, strValue.Length - 1) : strValue;
+			String[] strArray = arrayText.Split(separator);
 
 			switch(dataType)
 			{
@@ -117,9 +118,7 @@ namespace DorveNia.Global
 				case "stringarray":
 					return strArray;
 				case "number":
-					// "number" is read as Int32 even though long values are written, so larger
-					// values throw OverflowException.
-					return Convert.ToInt32(strValue);
+					return Convert.ToInt64(strValue);
 				case "numberarray":
 					long[] longs;
 					longs = new long[strArray.Length];

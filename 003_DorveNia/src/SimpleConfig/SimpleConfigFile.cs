@@ -189,7 +189,7 @@ namespace DorveNia.SimpleConfig
         {
             get
             {
-                if (namestr == "blank" && namestr == "memo")
+                if (namestr == "blank" || namestr == "memo")
                 {
                     return null;
                 }

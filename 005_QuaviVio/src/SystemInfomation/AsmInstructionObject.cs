@@ -110,7 +110,7 @@ namespace QuaviVio.SystemInfomation
                                 _p1Value = Convert.ToUInt16(_key1);
                         }
                         catch
-                        { }
+                        { throw new Exception("Invalid value " + _key1); }
                     }
 
                 }
@@ -138,7 +138,7 @@ namespace QuaviVio.SystemInfomation
                                 _p2Value = Convert.ToUInt16(_key2);
                         }
                         catch
-                        { }
+                        { throw new Exception("Invalid value " + _key2); }
                     }
 
                 }
@@ -325,12 +325,14 @@ namespace QuaviVio.SystemInfomation
                     {
                         strKey = _key1;
                         strKey = strKey.Replace(key, Value.ToString());
-                        // With '+' the substituted expression is summed. Without it, _param1 is
-                        // not changed, so Convert uses whatever _param1 already holds.
+                        // With '+' the substituted expression is summed. Without it, the
+                        // substituted text is the value.
                         if (_key1.Contains("+"))
                         {
                             _param1 = Calc(strKey);
                         }
+                        else
+                            _param1 = strKey;
                         _p1Value = Convert.ToUInt16(_param1);
                     }
                     if (_key2 != null && _key2.Contains(key))
@@ -341,6 +343,8 @@ namespace QuaviVio.SystemInfomation
                         {
                             _param2 = Calc(strKey);
                         }
+                        else
+                            _param2 = strKey;
                         _p2Value = Convert.ToUInt16(_param2);
                     }
                 }

@@ -39,9 +39,9 @@ namespace QuaviVio.SystemInfomation
             {
                 throw new Exception("System load failed");
             }
-            // The reader is never disposed, and it returns as soon as end of file is reached.
-            TextReader reader = new StreamReader(CommonFunctions.InstallPath + "Config\\asmcode.cfg");
+            // The reader is closed when end of file is reached or a line throws.
             string strLine = null;
+            using (TextReader reader = new StreamReader(CommonFunctions.InstallPath + "Config\\asmcode.cfg"))
             while (true)
             {
                 strLine = reader.ReadLine();
@@ -101,7 +101,7 @@ namespace QuaviVio.SystemInfomation
                     AsmInstruction ai=AsmInstruction.CreateFromString(strDataElement);
                     // Duplicate opcodes are ignored, so the first definition of a code wins. Null
                     // results from short lines are never added.
-                    if (!Contains(ai))
+                    if (ai != null && !Contains(ai))
                     {
                         _AsmCommands.Add(ai);
                     }
@@ -192,11 +192,20 @@ namespace QuaviVio.SystemInfomation
             get
             {
                 // Created lazily without locking, so it isn't guarded against concurrent first
-                // access. init runs on first use and throws if the config file is missing.
+                // access. init runs on first use and throws if the config file is missing; an
+                // instance whose init threw is dropped, so the next access reads the file again.
                 if (_instance == null)
                 {
                     _instance = new AssembleSystem();
-                    _instance.init();
+                    try
+                    {
+                        _instance.init();
+                    }
+                    catch
+                    {
+                        _instance = null;
+                        throw;
+                    }
                 }
                 return _instance;
             }

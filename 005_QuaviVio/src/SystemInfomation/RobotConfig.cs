@@ -979,7 +979,7 @@ namespace QuaviVio.SystemInfomation
             {
                 string name = ((XmlElement)node).InnerText;
                 int id = Convert.ToInt32(((XmlElement)node).GetAttribute("id"));
-                if (id >= 0 && id < Platform.Instance.InputCount)
+                if (id >= 0 && id < Platform.Instance.GlobalVarCount)
                     robot.SetGlobalVarName(id, name);
             }
             inputList = root.GetElementsByTagName("LocalVar");
@@ -987,7 +987,7 @@ namespace QuaviVio.SystemInfomation
             {
                 string name = ((XmlElement)node).InnerText;
                 int id = Convert.ToInt32(((XmlElement)node).GetAttribute("id"));
-                if (id >= 0 && id < Platform.Instance.InputCount)
+                if (id >= 0 && id < Platform.Instance.LocalVarCount)
                     robot.SetLocalVarName(id, name);
             }
         }
