@@ -96,12 +96,10 @@ namespace CanvasSystem
         protected Color _clrFont;
         protected Color _clrFrame;
         protected Color _clrBack;
-        /// <summary>
-        /// The align argument is not stored; _align keeps its default of Left.
-        /// </summary>
         private CanvasText(Rectangle rect, string text, TextAlign align)
         {
             _text = text;
+            _align = align;
             Rect = rect;
             Pos = rect.Location;
             _size = rect.Size;
@@ -201,6 +199,8 @@ namespace CanvasSystem
             br.Dispose();
             b.Dispose();
             p.Dispose();
+            sf.Dispose();
+            f.Dispose();
         }
         #endregion
 

@@ -432,7 +432,7 @@ namespace CanvasSystem {
       Rectangle test = new Rectangle();
       switch (dir) {
         case TestDirection.Up: {
-          test = CommonFunctions.NormalRect(new Rectangle(pt.X - 1, pt.Y, 2, pt.Y));
+          test = CommonFunctions.NormalRect(new Rectangle(pt.X - 1, pt.Y, 2, -pt.Y));
         }
         break;
         case TestDirection.Down: {
@@ -440,7 +440,7 @@ namespace CanvasSystem {
         }
         break;
         case TestDirection.Left: {
-          test = CommonFunctions.NormalRect(new Rectangle(pt.X, pt.Y - 1, pt.X, 2));
+          test = CommonFunctions.NormalRect(new Rectangle(pt.X, pt.Y - 1, -pt.X, 2));
         }
         break;
         case TestDirection.Right: {
@@ -463,11 +463,11 @@ namespace CanvasSystem {
           }
           break;
           case TestDirection.Left: {
-            nThis = Math.Abs(rt.Right - pt.Y);
+            nThis = Math.Abs(rt.Right - pt.X);
           }
           break;
           case TestDirection.Right: {
-            nThis = Math.Abs(rt.Left - pt.Y);
+            nThis = Math.Abs(rt.Left - pt.X);
           }
           break;
         }
@@ -652,7 +652,7 @@ namespace CanvasSystem {
       bFirst = true;
       for (int nIndex = nX; nIndex < rtContent.Right; nIndex += 15) {
         if (15 - nIndex % 15 != 0) {
-          nIndex += nIndex % 15;
+          nIndex += (15 - nIndex % 15) % 15;
         }
         pitMax[1] = new Point(nIndex, pt2.Y);
         pitMax[2] = new Point(nIndex, pt3.Y);
@@ -971,6 +971,7 @@ namespace CanvasSystem {
       //填写背景色
       SolidBrush sobr = new SolidBrush(Color.FromArgb(240, 240, 240));
       dc.FillRectangle(sobr, rcf);
+      sobr.Dispose();
       //绘制网格
       if (drawBackgrid) {
         int nX = rt.Left / gridwidth;
@@ -1432,9 +1433,11 @@ namespace CanvasSystem {
         }
         RemoveItem(input);
       } else {
-        // With no main output, the incoming lines are removed instead of rerouted.
+        // With no main output, the incoming lines are removed instead of rerouted; those the input
+        // handle already took away are not removed twice.
         foreach (LinkLine line in linelist) {
-          RemoveItem(line);
+          if (this.Contains(line))
+            RemoveItem(line);
         }
         linelist.Clear();
       }
@@ -1767,6 +1770,7 @@ namespace CanvasSystem {
         if (item == null)
           continue;
         AddItem(item);
+        all.Add(item);
         if (!(item is LinkHandle))
           selected.Add(item);
       }
@@ -1794,7 +1798,7 @@ namespace CanvasSystem {
       this.RecordUndo = true;
       foreach (CanvasItem i in all) {
         this._CurrentOperation.StartOperation(null, CommonOperation.OperationType.Insert);
-        this._CurrentOperation.EndOperation(item);
+        this._CurrentOperation.EndOperation(i);
 
       }
       this.SelectedItems = selected;
@@ -1924,11 +1928,12 @@ namespace CanvasSystem {
           }
           OperatorTool ot = toolStack.Pop();
           ot.Inactivate();
+          toolStack.Peek().Activate();
         } else {
           // Setting a new tool first drops everything above the basic tool, so at most two tools
           // are ever on the stack.
           while (toolStack.Count > 1) { //移动工具，缩放工具是待命的不能弹出
-            toolStack.Pop();
+            toolStack.Pop().Inactivate();
           }
           if (toolStack.Count > 0 && toolStack.Peek() != value) {
             toolStack.Peek().Inactivate();
@@ -2084,7 +2089,7 @@ namespace CanvasSystem {
       CurrentTool = null;
       CurrentTool = new InsertTool(this, iti);
 
-      Point pos = window.PointToClient(posScaled(e.X, e.Y));
+      Point pos = posScaled(window.PointToClient(new Point(e.X, e.Y)));
       this.CurrentTool.OnDragStart(pos, null);
     }
 
@@ -2388,6 +2393,7 @@ namespace CanvasSystem {
     }
 
     private void wndView_Disposed(object sender, EventArgs e) {
+      GlobalInfo.Instance.OnGlobalChange -= this.OnGlobalChange;
       this.Dispose();
     }
 

@@ -317,14 +317,15 @@ namespace CanvasSystem
         /// <param name="eleItem">Xml element.</param>
         public virtual void Load(XmlElement eleItem)
         {
-            if (eleItem.GetAttribute("Locked") == "yes")
-                Locked = true;
             // The field is set directly so existing children are not relocked.
             if (eleItem.GetAttribute("LockChild") == "yes")
                 lockchild = true;
             // Canvas must be set before Load is called.
             CanvasItem pi = Canvas.FindItemByID(eleItem.GetAttribute("Parent"));
             Parent = pi;
+            // Locked is set once the parent is known, as an item without one is never locked.
+            if (eleItem.GetAttribute("Locked") == "yes")
+                Locked = true;
             // The field is set directly, so there are no events, no redraw and no block update.
             pos = PointFromString(eleItem.GetAttribute("Position"));
         }

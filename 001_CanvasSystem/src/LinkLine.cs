@@ -150,6 +150,12 @@ namespace CanvasSystem
 			// position handler to the same handle twice.
 			if(itemFrom != null && itemFrom.GetType() == typeof(LinkHandle) && dotFrom != itemFrom)
 			{
+				// A line loaded onto another handle, as undo and redo do, leaves the one it had.
+				if(dotFrom != null)
+				{
+					dotFrom.RemoveConnect(this);
+					dotFrom.PositionChanged -= _peHandleFrom;
+				}
 				dotFrom = itemFrom as LinkHandle;
 				dotFrom.AddConnect(this);
 				dotFrom.PositionChanged += _peHandleFrom;
@@ -158,6 +164,11 @@ namespace CanvasSystem
 			CanvasItem itemTo = Canvas.FindItemByID(eleItem.GetAttribute("To"));
 			if(itemTo != null && itemTo.GetType() == typeof(LinkHandle) && dotTo != itemTo)
 			{
+				if(dotTo != null)
+				{
+					dotTo.RemoveConnect(this);
+					dotTo.PositionChanged -= _peHandleTo;
+				}
 				dotTo = itemTo as LinkHandle;
 				dotTo.AddConnect(this);
 				dotTo.PositionChanged += _peHandleTo;
@@ -542,7 +553,7 @@ namespace CanvasSystem
 			{
 				p = new Pen(Color.Blue);
 			}
-			else if(StartUnit != null && 
+			else if(StartUnit != null && StartUnit.InstObject != null &&
 				(StartUnit.InstObject.InstClass ==QuaviVio.SystemInfomation.InstructionType.Branch ||
 				StartUnit.InstObject.InstClass == QuaviVio.SystemInfomation.InstructionType.Loop && StartUnit.InstObject.InstType.Name == "Unlimit Loop End" ) &&
 				FromMainOut)

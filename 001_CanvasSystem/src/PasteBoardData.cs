@@ -165,7 +165,11 @@ namespace CanvasSystem
 
             // 因为源进程已经有2个实例， 所以用另一个进程实例 读取源xml 文件
             QuaviVio.Progress sp = p.NewSub(name, "", inf);
-            if (sp == null) return;
+            if (sp == null)
+            {
+                cg.EndUpdate();
+                return;
+            }
 
             // 跳过源 偏移变量
             int dx =  cg.ContentRect.Right + 150 ;

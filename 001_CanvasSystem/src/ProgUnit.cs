@@ -171,6 +171,7 @@ namespace CanvasSystem
         public override void Load(XmlElement eleItem)
         {
             base.Load(eleItem);
+            _bRightGo = eleItem.GetAttribute("GoLeft") != "yes";
 
             Program prog = Canvas.ProgramInstance;
             // The instruction must already be loaded into the program; if it is not found, the
@@ -204,9 +205,7 @@ namespace CanvasSystem
             }
             set
             {
-                // Any assignment, true or false, sets the selected style; the value itself is
-                // ignored.
-                Style = DrawStyle.DrawStyleSelected;
+                Style = value ? DrawStyle.DrawStyleSelected : DrawStyle.DrawStyleNorm;
             }
         }
         public override CanvasGraph Canvas
@@ -251,6 +250,7 @@ namespace CanvasSystem
                 if (value != shape)
                 {
                     shape = value;
+                    _Text = null;
                     DataChanged();
                 }
             }
@@ -287,6 +287,7 @@ namespace CanvasSystem
                 if (value != icon)
                 {
                     icon = value;
+                    _Text = null;
                     DataChanged();
                 }
             }
@@ -299,8 +300,9 @@ namespace CanvasSystem
         public override CanvasItem Clone()
         {
             ProgUnit unit = new ProgUnit(pos, _ins.InstType);
-            // The copy takes the Values reference of this instruction, not its contents.
-            unit.InstObject.Values = _ins.Values;
+            // The copy gets its own instruction in the same progress, with a copy of the values.
+            unit.InstObject = Instruction.Create(_ins.OwnProgress, _ins.InstType);
+            unit.InstObject.Values = (int[])_ins.Values.Clone();
             return unit;
         }
 
@@ -314,8 +316,8 @@ namespace CanvasSystem
                 return;
             if (null != shape)
             {
-                // The shape bitmap is cached and rebuilt only when the text or style changes; a
-                // position change alone reuses it.
+                // The shape bitmap is cached and rebuilt only when the text or style changes, or the
+                // shape or icon is set; a position change alone reuses it.
                 if (Text != _Text || Style != _dsTemp)
                 {
                     if (null != _bmpShape)
@@ -329,6 +331,7 @@ namespace CanvasSystem
                     Graphics g = Graphics.FromImage(_bmpShape);
                     shape.Draw(g, new Point(BoundRect.Width / 2, BoundRect.Height / 2),
                                icon, Text, Style);
+                    g.Dispose();
                     _Text = Text;
                     _dsTemp = Style;
                 }

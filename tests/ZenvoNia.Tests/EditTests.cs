@@ -20,6 +20,8 @@ namespace ZenvoNia.Tests
         public void SavedProgramOpensTheSame()
         {
             CanvasGraph canvas = CompileTests.RobotProgram();
+            ProgUnit cond = Flow.Unit(canvas.ProgramInstance.MainProgress.InstStart.NextInst.NextInst.NextInst);
+            cond.GoRight = false;
             string path = Path.Combine(Path.GetTempPath(), "Robot" + Guid.NewGuid().ToString("N"));
             canvas.Save(path);
             Assert.True(File.Exists(path + ".gra"));
@@ -36,6 +38,7 @@ namespace ZenvoNia.Tests
             Assert.NotNull(program.GetProgress("Blink"));
             Assert.Equal(CompileTests.Listing, program.CompileToString());
             Assert.False(opened.UnSaved);
+            Assert.False(((ProgUnit)opened.FindItemByID(cond.Id)).GoRight);
         }
 
         [Fact]
@@ -54,6 +57,7 @@ namespace ZenvoNia.Tests
             Assert.Equal("Motor", main.InstStart.NextInst.InstType.Name);
             motor = (ProgUnit)canvas.FindItemByID(id);
             Assert.Same(main.InstEnd, motor.InstObject.NextInst);
+            Assert.Same(motor.InstObject, main.InstEnd.LastInst);
 
             Point at = motor.Pos;
             canvas.SelectedItems = new List<CanvasItem> { motor };
@@ -91,6 +95,13 @@ namespace ZenvoNia.Tests
             Assert.NotSame(motor2.InstObject, pasted.InstObject);
             Assert.Equal(motor2.InstObject.ToString(), pasted.InstObject.ToString());
             Assert.Same(program.MainProgress, pasted.InstObject.OwnProgress);
+            canvas.Undo();
+            canvas.Undo();
+            Assert.DoesNotContain(pasted, canvas.AllItems);
+            Assert.Null(program.MainProgress[pasted.InstObject.IDString]);
+            canvas.Redo();
+            canvas.Redo();
+            Assert.Equal(units + 1, Count(canvas, typeof(ProgUnit)));
 
             PasteBoardData board = new PasteBoardData();
             board.Copy(Flow.Unit(program.GetProgress("Blink").InstStart));

@@ -17,19 +17,17 @@ namespace CanvasSystem.Properties {
             {
                 if ((m_Value == null))
                 {
-                    // Exit is in the finally only on the path that creates the instance; if the
-                    // inner test finds it already set, the monitor is not released here.
                     System.Threading.Monitor.Enter(m_SyncObject);
-                    if ((m_Value == null))
+                    try
                     {
-                        try
+                        if ((m_Value == null))
                         {
                             m_Value = new Settings();
                         }
-                        finally
-                        {
-                            System.Threading.Monitor.Exit(m_SyncObject);
-                        }
+                    }
+                    finally
+                    {
+                        System.Threading.Monitor.Exit(m_SyncObject);
                     }
                 }
                 return m_Value;
