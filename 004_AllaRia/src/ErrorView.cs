@@ -110,7 +110,7 @@ namespace AllaRia
             e.DrawBackground();
             SolidBrush bgBrush = new SolidBrush(e.BackColor);
             Brush lbBrush = new SolidBrush(e.ForeColor);
-            bool selected = e.State == DrawItemState.Focus;
+            bool selected = (e.State & DrawItemState.Focus) == DrawItemState.Focus;
             // draw focus rectangle
             if (selected)
             {

@@ -447,13 +447,16 @@ namespace AllaRia
                     {
                         string name = ActiveGraph.ProgramInstance.Name;
                         // Cancel keeps the tab open and returns false. No closes it without
-                        // saving, and Yes saves through OnFileSave before closing.
+                        // saving, and Yes saves through OnFileSave and closes only when the save
+                        // went through; a cancelled or failed save keeps the tab open.
                         switch (MessageBox.Show("[" + name + "]has not be saved ,save now?", "Visual ZenvoNia", MessageBoxButtons.YesNoCancel))
                         {
                             case DialogResult.Cancel:
                                 return false;
                             case DialogResult.Yes:
                                 OnFileSave(null, null);
+                                if (ActiveGraph.UnSaved)
+                                    return false;
                                 break;
                         }
                     }
@@ -469,6 +472,8 @@ namespace AllaRia
                                 return false;
                             case DialogResult.Yes:
                                 OnFileSave(null, null);
+                                if (ActiveCSource.Saved == false)
+                                    return false;
                                 break;
                         }
                     }
@@ -484,6 +489,8 @@ namespace AllaRia
                                 return false;
                             case DialogResult.Yes:
                                 OnFileSave(null, null);
+                                if (ActiveASMSource.Saved == false)
+                                    return false;
                                 break;
                         }
                     }
@@ -753,10 +760,10 @@ namespace AllaRia
 
         protected override void OnClosing(CancelEventArgs e)
         {
-            // Each pass closes the selected tab. A Cancel on any save prompt cancels the form
-            // closing. The loop only ends because CloseActiveTab removes the page whenever it
-            // returns true.
-            while (ActiveGraph != null)
+            // Each pass closes the selected tab, graph or source. A Cancel on any save prompt
+            // cancels the form closing. The loop only ends because CloseActiveTab removes the
+            // page whenever it returns true.
+            while (tabControl.SelectedTab != null)
             {
                 if (CloseActiveTab() == false)
                 {
@@ -853,6 +860,8 @@ namespace AllaRia
             {
                 List<CanvasItem> lstItem = cf.SelectedItems;
                 _CanvasClip = CanvasCopyData.CreateCopyData(lstItem);
+                // As after a copy, _PasteData is emptied so that the paste takes the cut items.
+                _PasteData.Copy(null);
                 cf.RemoveSelected();
             }
         }
@@ -920,8 +929,8 @@ namespace AllaRia
             CanvasGraph cf = ActiveGraph;
             if (cf != null)
             {
-                // _PasteData takes precedence over _CanvasClip. Copy always leaves one of them
-                // empty or replaced, so the most recent copy wins.
+                // _PasteData takes precedence over _CanvasClip. Copy and cut always leave one of
+                // them empty or replaced, so the most recent copy or cut wins.
                 if (!_PasteData.IsEmpty)
                     _PasteData.PasteTo(cf);
                 else if (_CanvasClip != null)
@@ -1110,14 +1119,23 @@ namespace AllaRia
             openDialog.RestoreDirectory = true;
             if (openDialog.ShowDialog() == DialogResult.OK)
             {
-                _lastDir = openDialog.InitialDirectory;
+                _lastDir = Path.GetDirectoryName(openDialog.FileName) + Path.DirectorySeparatorChar;
                 string[] files = openDialog.FileNames;
                 List<string> fails = new List<String>();
                 foreach (String filePath in files)
-                    OpenFile(filePath);
+                {
+                    try
+                    {
+                        OpenFile(filePath);
+                    }
+                    catch (Exception)
+                    {
+                        fails.Add(filePath);
+                    }
+                }
                 if (fails.Count > 0)
                 {
-                    string message = "File can dot ne opened";
+                    string message = "File can not be opened:\r\n";
                     foreach (string line in fails)
                         message += line + "\r\n";
                     MessageBox.Show(message, "Visual ZenvoNia");
@@ -1151,7 +1169,14 @@ namespace AllaRia
                     OnFileSaveAs(sender, e);
                     return;
                 }
-                cg.Save();
+                try
+                {
+                    cg.Save();
+                }
+                catch (Exception ex)
+                {
+                    MessageBox.Show(ex.Message, "Visual ZenvoNia");
+                }
                 return;
             }
             FSASMSourceEditor ase = ActiveASMSource;
@@ -1222,7 +1247,15 @@ namespace AllaRia
                     String filePath = sfd.FileName;
                     // The program takes the file's name, and its folder, so Save writes there.
                     cg.ProgramInstance.Name = Path.GetFileNameWithoutExtension(filePath);
-                    cg.Save(filePath);
+                    try
+                    {
+                        cg.Save(filePath);
+                    }
+                    catch (Exception ex)
+                    {
+                        MessageBox.Show(ex.Message, "Visual ZenvoNia");
+                        return;
+                    }
                     string path = filePath;
                     int nstart = path.LastIndexOfAny(new char[] { '\\', '/' });
                     if (nstart >= 0)
@@ -1246,7 +1279,14 @@ namespace AllaRia
                 if (sdlg.ShowDialog() == DialogResult.OK)
                 {
                     String filePath = sdlg.FileName;
-                    ase.Save(filePath);
+                    try
+                    {
+                        ase.Save(filePath);
+                    }
+                    catch (Exception ex)
+                    {
+                        MessageBox.Show(ex.Message, "Visual ZenvoNia");
+                    }
                 }
                 return;
             }
@@ -1260,7 +1300,14 @@ namespace AllaRia
                 if (sdlg.ShowDialog() == DialogResult.OK)
                 {
                     String filePath = sdlg.FileName;
-                    ce.Save(filePath);
+                    try
+                    {
+                        ce.Save(filePath);
+                    }
+                    catch (Exception ex)
+                    {
+                        MessageBox.Show(ex.Message, "Visual ZenvoNia");
+                    }
                 }
                 return;
             }
@@ -1415,10 +1462,13 @@ namespace AllaRia
 
         protected void OnProgramDelIntr(object sender, EventArgs e)
         {
+            // Only a graph with an interrupt has one to remove.
+            CanvasGraph graph = ActiveGraph;
+            if (graph == null || graph.ProgramInstance.InterruptProgress == null)
+                return;
             // Removing the interrupt also clears undo, so the user is asked first.
             if (MessageBox.Show("Can not be resumed, continue?", "Delete Interrupt", MessageBoxButtons.YesNo) == DialogResult.No)
                 return;
-            CanvasGraph graph = ActiveGraph;
             Program currentProg = graph.ProgramInstance;
             Progress progress = currentProg.InterruptProgress;
             graph.RemoveProgress(progress);
@@ -1559,11 +1609,12 @@ namespace AllaRia
             try
             {
                 // If loading fails, the method returns before any tab is created, and the
-                // exception is swallowed.
+                // error is shown.
                 editor.Load(strFileName);
             }
-            catch
+            catch (Exception ex)
             {
+                MessageBox.Show(ex.Message, "Visual ZenvoNia");
                 return;
             }
             editor.SelectionChanged += new EventHandler(editor_SelectionChanged);
@@ -1593,8 +1644,9 @@ namespace AllaRia
             {
                 editor.Load(strFileName);
             }
-            catch
+            catch (Exception ex)
             {
+                MessageBox.Show(ex.Message, "Visual ZenvoNia");
                 return;
             }
             editor.SelectionChanged += new EventHandler(editor_SelectionChanged);
@@ -1612,8 +1664,8 @@ namespace AllaRia
         protected void OpenFile(String strFileName)
         {
             // Names of four characters or fewer are rejected by throwing rather than returning.
-            // The shortest accepted name is five characters, such as "a.gra". OnFileOpen does not
-            // catch this.
+            // The shortest accepted name is five characters, such as "a.gra". OnFileOpen catches
+            // this and lists the name among the files that could not be opened.
             if (strFileName.Length <= 4)
                 throw new Exception("Invalid file name");
             int index = strFileName.LastIndexOf('.');

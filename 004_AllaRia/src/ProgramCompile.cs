@@ -107,7 +107,7 @@ namespace AllaRia
                 }
                 else
                 {
-                    statement = "\n\tNOP\n\tJUMP INTR\n" + source;
+                    statement = "\n\tNOP\n\tJUMP INTR\n" + statement;
                 }
             }
             AssembleCompiler.AsmCompiler csaasm =

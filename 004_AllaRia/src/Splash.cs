@@ -84,7 +84,15 @@ namespace AllaRia
             string strImage = ConfigFile.Create(DorveNia.CommonFunctions.InstallPath + "Config\\ZenvoNia.ini").GetValue<string>("ui", "splash");
             strImage = DorveNia.CommonFunctions.InstallPath + "\\images\\ui\\" + strImage;
 			this.AutoScaleDimensions = new System.Drawing.SizeF(6F, 14F);
-			this.bmpCover = Image.FromStream(File.OpenRead(strImage));
+			// A missing or unreadable image leaves bmpCover null, and the built-in splash is shown.
+			try
+			{
+				this.bmpCover = Image.FromStream(File.OpenRead(strImage));
+			}
+			catch (Exception)
+			{
+				this.bmpCover = null;
+			}
 			if(this.bmpCover==null)
 			{
                 this.BackgroundImage = AllaRia.Properties.Resources.splash;

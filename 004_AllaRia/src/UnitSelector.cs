@@ -122,13 +122,13 @@ namespace AllaRia
                     // The node text, the instruction name, is the copied payload.
                     if (this.DoDragDrop(curNode.Text, DragDropEffects.Copy) == DragDropEffects.None)
                     {
-                        base.OnMouseDown(e);
+                        base.OnMouseMove(e);
                     }
                 }
             }
             else
             {
-                base.OnMouseDown(e);
+                base.OnMouseMove(e);
             }
         }
 
@@ -139,6 +139,7 @@ namespace AllaRia
             {
                 this.ptMouseDown = new Point();
             }
+            base.OnMouseUp(e);
         }
 
         private void UnitSelector_AfterCollapse(object sender, TreeViewEventArgs e)

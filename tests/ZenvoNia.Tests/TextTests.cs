@@ -24,6 +24,11 @@ namespace ZenvoNia.Tests
                 Assert.NotNull(form.ActiveASMSource);
                 Assert.Equal("UnNamed ASM1", form.PageByName("UnNamed ASM1").Text);
                 Assert.Null(form.ActiveGraph);
+
+                form.Show();
+                form.ActiveASMSource.AppendText("start: ON 1");
+                Assert.NotNull(Flow.CloseDialog(form.Close));
+                Assert.NotNull(form.ActiveASMSource);
             }
         }
 

@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Linq;
+using System.Reflection;
 using System.Windows.Forms;
 using AllaRia;
 using CanvasSystem;
@@ -38,6 +39,37 @@ namespace ZenvoNia.Tests
             return null;
         }
 
+        /// <summary>
+        /// Runs the action and answers the dialogs it opens one after the other, each with the
+        /// next answer, as the user would.
+        /// </summary>
+        internal static void OnDialogs(System.Action action, params System.Action<Form>[] answers)
+        {
+            List<Form> answered = new List<Form>();
+            Timer timer = new Timer();
+            timer.Interval = 50;
+            timer.Tick += delegate
+            {
+                foreach (Form f in Application.OpenForms)
+                {
+                    if (f.Modal && !answered.Contains(f) && answered.Count < answers.Length)
+                    {
+                        answered.Add(f);
+                        answers[answered.Count - 1](f);
+                        return;
+                    }
+                }
+            };
+            timer.Start();
+            action();
+            timer.Stop();
+        }
+
+        static void Edit(FSMainForm form, string handler)
+        {
+            typeof(FSMainForm).GetMethod(handler, BindingFlags.Instance | BindingFlags.NonPublic).Invoke(form, new object[] { null, System.EventArgs.Empty });
+        }
+
         [Fact]
         public void MainWindowStartsWithALinkedProgramAndNamesNewOnes()
         {
@@ -58,6 +90,17 @@ namespace ZenvoNia.Tests
                 });
                 Assert.Equal("UnNamed2", form.ActiveGraph.ProgramInstance.Name);
                 Assert.NotNull(form.PageByName("UnNamed2"));
+            }
+
+            string image = CommonFunctions.InstallPath + @"images\ui\splash.png";
+            System.IO.File.Move(image, image + ".moved");
+            try
+            {
+                new FSMainForm().Dispose();
+            }
+            finally
+            {
+                System.IO.File.Move(image + ".moved", image);
             }
         }
 
@@ -82,6 +125,97 @@ namespace ZenvoNia.Tests
                 Tool(form, "btnSave").PerformClick();
                 Assert.False(canvas.UnSaved);
                 Assert.Contains("Delay", System.IO.File.ReadAllText(System.IO.Path.Combine(dir, "Rover.prg")));
+            }
+        }
+
+        [Fact]
+        public void ClosingAnUnsavedTabKeepsItWhenItsSaveIsCancelled()
+        {
+            using (FSMainForm form = new FSMainForm())
+            {
+                CanvasGraph canvas = form.ActiveGraph;
+                Flow.Insert(canvas, "Delay", Flow.Unit(canvas.ProgramInstance.MainProgress.InstStart).MainOutput);
+                OnDialogs(delegate { Edit(form, "OnFileClose"); },
+                    delegate(Form box) { Find<Button>(box, "Yes").PerformClick(); },
+                    delegate(Form dialog) { Find<Button>(dialog, "Cancel").PerformClick(); });
+                Assert.Same(canvas, form.ActiveGraph);
+                Assert.True(canvas.UnSaved);
+            }
+        }
+
+        [Fact]
+        public void AnUnreadableProgramIsReportedAndTheWindowStays()
+        {
+            string path = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "Broken" + System.Guid.NewGuid().ToString("N") + ".gra");
+            System.IO.File.WriteAllText(path, "<CanvasGraph");
+            string report = null;
+            using (FSMainForm form = new FSMainForm())
+            {
+                OnDialogs(Tool(form, "btnOpen").PerformClick,
+                    delegate(Form dialog)
+                    {
+                        Find<ComboBox>(dialog, "").Text = path;
+                        Find<Button>(dialog, "Open").PerformClick();
+                    },
+                    delegate(Form box) { report = box.Text; box.Close(); });
+                Assert.Equal("Visual ZenvoNia", report);
+            }
+            System.IO.File.Delete(path);
+        }
+
+        [Fact]
+        public void CutUnitsArePastedAfterTheStartWasCopied()
+        {
+            using (FSMainForm form = new FSMainForm())
+            {
+                CanvasGraph canvas = form.ActiveGraph;
+                ProgUnit start = Flow.Unit(canvas.ProgramInstance.MainProgress.InstStart);
+                ProgUnit delay = Flow.Insert(canvas, "Delay", start.MainOutput);
+                canvas.SelectedItems = new List<CanvasItem> { start };
+                Edit(form, "OnEditCopy");
+                canvas.SelectedItems = new List<CanvasItem> { delay };
+                Edit(form, "OnEditCut");
+                Edit(form, "OnEditPaste");
+                Assert.Contains(canvas.AllItems, delegate(CanvasItem i)
+                {
+                    return i is ProgUnit && !i.Hide && ((ProgUnit)i).InstObject.InstType.Name == "Delay";
+                });
+            }
+        }
+
+        [Fact]
+        public void DeleteInterruptLeavesAProgramWithoutOneAndSourceTabsAlone()
+        {
+            using (FSMainForm form = new FSMainForm())
+            {
+                CanvasGraph canvas = form.ActiveGraph;
+                Flow.Insert(canvas, "Delay", Flow.Unit(canvas.ProgramInstance.MainProgress.InstStart).MainOutput);
+                System.Action<Form> yes = delegate(Form box) { Find<Button>(box, "Yes").PerformClick(); };
+                Flow.OnDialog(Tool(form, "btnDelIntr").PerformClick, yes);
+                Assert.True(canvas.CanUndo);
+
+                Flow.OnDialog(Tool(form, "btnNew").PerformClick, delegate(Form dialog)
+                {
+                    Find<ListView>(dialog, null).Items[1].Selected = true;
+                    Find<Button>(dialog, "OK").PerformClick();
+                });
+                Flow.OnDialog(Tool(form, "btnDelIntr").PerformClick, yes);
+                Assert.NotNull(form.ActiveASMSource);
+            }
+        }
+
+        [Fact]
+        public void MovingOverTheTreeRaisesMouseMoveOnly()
+        {
+            using (UnitSelector tree = new UnitSelector())
+            {
+                int moves = 0, downs = 0;
+                tree.MouseMove += delegate { moves++; };
+                tree.MouseDown += delegate { downs++; };
+                typeof(UnitSelector).GetMethod("OnMouseMove", BindingFlags.Instance | BindingFlags.NonPublic)
+                    .Invoke(tree, new object[] { new MouseEventArgs(MouseButtons.None, 0, 40, 10, 0) });
+                Assert.Equal(1, moves);
+                Assert.Equal(0, downs);
             }
         }
 
