@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.Drawing;
 using System.Windows.Forms;
 using CanvasSystem;
@@ -131,16 +132,26 @@ namespace ZenvoNia.Tests
         /// </summary>
         public static void OnDialog(System.Action action, System.Action<Form> answer)
         {
+            OnDialogs(action, answer);
+        }
+
+        /// <summary>
+        /// Runs the action and answers the dialogs it opens one after the other, each with the
+        /// next answer, as the user would.
+        /// </summary>
+        public static void OnDialogs(System.Action action, params System.Action<Form>[] answers)
+        {
+            List<Form> answered = new List<Form>();
             Timer timer = new Timer();
             timer.Interval = 50;
             timer.Tick += delegate
             {
                 foreach (Form f in Application.OpenForms)
                 {
-                    if (f.Modal)
+                    if (f.Modal && !answered.Contains(f) && answered.Count < answers.Length)
                     {
-                        timer.Stop();
-                        answer(f);
+                        answered.Add(f);
+                        answers[answered.Count - 1](f);
                         return;
                     }
                 }

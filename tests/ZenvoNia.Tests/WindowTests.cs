@@ -39,32 +39,6 @@ namespace ZenvoNia.Tests
             return null;
         }
 
-        /// <summary>
-        /// Runs the action and answers the dialogs it opens one after the other, each with the
-        /// next answer, as the user would.
-        /// </summary>
-        internal static void OnDialogs(System.Action action, params System.Action<Form>[] answers)
-        {
-            List<Form> answered = new List<Form>();
-            Timer timer = new Timer();
-            timer.Interval = 50;
-            timer.Tick += delegate
-            {
-                foreach (Form f in Application.OpenForms)
-                {
-                    if (f.Modal && !answered.Contains(f) && answered.Count < answers.Length)
-                    {
-                        answered.Add(f);
-                        answers[answered.Count - 1](f);
-                        return;
-                    }
-                }
-            };
-            timer.Start();
-            action();
-            timer.Stop();
-        }
-
         static void Edit(FSMainForm form, string handler)
         {
             typeof(FSMainForm).GetMethod(handler, BindingFlags.Instance | BindingFlags.NonPublic).Invoke(form, new object[] { null, System.EventArgs.Empty });
@@ -135,7 +109,7 @@ namespace ZenvoNia.Tests
             {
                 CanvasGraph canvas = form.ActiveGraph;
                 Flow.Insert(canvas, "Delay", Flow.Unit(canvas.ProgramInstance.MainProgress.InstStart).MainOutput);
-                OnDialogs(delegate { Edit(form, "OnFileClose"); },
+                Flow.OnDialogs(delegate { Edit(form, "OnFileClose"); },
                     delegate(Form box) { Find<Button>(box, "Yes").PerformClick(); },
                     delegate(Form dialog) { Find<Button>(dialog, "Cancel").PerformClick(); });
                 Assert.Same(canvas, form.ActiveGraph);
@@ -151,7 +125,7 @@ namespace ZenvoNia.Tests
             string report = null;
             using (FSMainForm form = new FSMainForm())
             {
-                OnDialogs(Tool(form, "btnOpen").PerformClick,
+                Flow.OnDialogs(Tool(form, "btnOpen").PerformClick,
                     delegate(Form dialog)
                     {
                         Find<ComboBox>(dialog, "").Text = path;
