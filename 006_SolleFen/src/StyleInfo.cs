@@ -12,7 +12,8 @@ namespace SolleFen
 	/// </summary>
 	public class GlobalInfo:IDisposable
 	{
-		public event GlobalChangeEvent OnGlobalChange;
+		// Never null, so a style set while no canvas listens raises it safely.
+		public event GlobalChangeEvent OnGlobalChange = delegate { };
 
 		protected Pen penFront;
 		protected Pen penFrontFocus;
@@ -53,83 +54,83 @@ namespace SolleFen
 		public static Pen FrontPen    
 		{
 			get{return Instance.penFront;}
-			set{if(Instance.penFront!=null) Instance.penFront.Dispose();Instance.penFront=(Pen)value.Clone();if(Instance.OnGlobalChange!=null) Instance.OnGlobalChange();}
+			set{if(Instance.penFront!=null) Instance.penFront.Dispose();Instance.penFront=(Pen)value.Clone();Instance.OnGlobalChange();}
 		}
 
 		[System.ComponentModel.DisplayName("焦点画笔")]
 		public static Pen FocusPen    
 		{
 			get{return Instance.penFrontFocus;}
-			set{if(Instance.penFrontFocus!=null) Instance.penFrontFocus.Dispose();Instance.penFrontFocus=(Pen)value.Clone();if(Instance.OnGlobalChange!=null) Instance.OnGlobalChange();}
+			set{if(Instance.penFrontFocus!=null) Instance.penFrontFocus.Dispose();Instance.penFrontFocus=(Pen)value.Clone();Instance.OnGlobalChange();}
 		}
 
 		[System.ComponentModel.DisplayName("前景焦点画刷")]
 		public static Brush FocusBrush    
 		{
 			get{return Instance.brushFocus;}
-			set{if(Instance.brushFocus!=null) Instance.brushFocus.Dispose();Instance.brushFocus=(Brush)value.Clone();if(Instance.OnGlobalChange!=null) Instance.OnGlobalChange();}
+			set{if(Instance.brushFocus!=null) Instance.brushFocus.Dispose();Instance.brushFocus=(Brush)value.Clone();Instance.OnGlobalChange();}
 		}
 		[System.ComponentModel.DisplayName("选择状态画笔")]
 		public static Pen SelectPen    
 		{
 			get{return Instance.penFrontSelect;}
-			set{if(Instance.penFrontSelect!=null) Instance.penFrontSelect.Dispose();Instance.penFrontSelect=(Pen)value.Clone();if(Instance.OnGlobalChange!=null) Instance.OnGlobalChange();}
+			set{if(Instance.penFrontSelect!=null) Instance.penFrontSelect.Dispose();Instance.penFrontSelect=(Pen)value.Clone();Instance.OnGlobalChange();}
 		}
 
 		[System.ComponentModel.DisplayName("选择状态画刷")]
 		public static Brush SelectBrush    
 		{
 			get{return Instance.brushSelect;}
-			set{if(Instance.brushSelect!=null) Instance.brushSelect.Dispose();Instance.brushSelect=(Brush)value.Clone();if(Instance.OnGlobalChange!=null) Instance.OnGlobalChange();}
+			set{if(Instance.brushSelect!=null) Instance.brushSelect.Dispose();Instance.brushSelect=(Brush)value.Clone();Instance.OnGlobalChange();}
 		}
 
 		[System.ComponentModel.DisplayName("背景画笔")]
 		public static Pen BackPen    
 		{
 			get{return Instance.penBackground;}
-			set{if(Instance.penBackground!=null) Instance.penBackground.Dispose();Instance.penBackground=(Pen)value.Clone();if(Instance.OnGlobalChange!=null) Instance.OnGlobalChange();}
+			set{if(Instance.penBackground!=null) Instance.penBackground.Dispose();Instance.penBackground=(Pen)value.Clone();Instance.OnGlobalChange();}
 		}
 
 		[System.ComponentModel.DisplayName("前景画刷")]
 		public static Brush FrontBrush    
 		{
 			get{return Instance.brushFront;}
-			set{if(Instance.brushFront!=null) Instance.brushFront.Dispose();Instance.brushFront=(Brush)value.Clone();if(Instance.OnGlobalChange!=null) Instance.OnGlobalChange();}
+			set{if(Instance.brushFront!=null) Instance.brushFront.Dispose();Instance.brushFront=(Brush)value.Clone();Instance.OnGlobalChange();}
 		}
 
 		[System.ComponentModel.DisplayName("背景画刷")]
 		public static Brush BackBrush    
 		{
 			get{return Instance.brushBackground;}
-			set{if(Instance.brushBackground!=null) Instance.brushBackground.Dispose();Instance.brushBackground=(Brush)value.Clone();if(Instance.OnGlobalChange!=null) Instance.OnGlobalChange();}
+			set{if(Instance.brushBackground!=null) Instance.brushBackground.Dispose();Instance.brushBackground=(Brush)value.Clone();Instance.OnGlobalChange();}
 		}
 
 		[System.ComponentModel.DisplayName("前景字体")]
 		public  static Font FontUnitText    
 		{
 			get{return Instance.fontUnitText;}
-			set{if(Instance.fontUnitText!=null) Instance.fontUnitText.Dispose();Instance.fontUnitText=(Font)value.Clone();if(Instance.OnGlobalChange!=null) Instance.OnGlobalChange();}
+			set{if(Instance.fontUnitText!=null) Instance.fontUnitText.Dispose();Instance.fontUnitText=(Font)value.Clone();Instance.OnGlobalChange();}
 		}
 
 		[System.ComponentModel.DisplayName("标题字体")]
 		public static Font FontTitle     
 		{
 			get{return Instance.fontTitle;}
-			set{if(Instance.fontTitle!=null) Instance.fontTitle.Dispose();Instance.fontTitle=(Font)value.Clone();if(Instance.OnGlobalChange!=null) Instance.OnGlobalChange();}
+			set{if(Instance.fontTitle!=null) Instance.fontTitle.Dispose();Instance.fontTitle=(Font)value.Clone();Instance.OnGlobalChange();}
 		}
 
 		[System.ComponentModel.DisplayName("注释字体")]
 		public static Font FontNote     
 		{
 			get{return Instance.fontNote;}
-			set{if(Instance.fontNote!=null) Instance.fontNote.Dispose();Instance.fontNote=(Font)value.Clone();if(Instance.OnGlobalChange!=null) Instance.OnGlobalChange();}
+			set{if(Instance.fontNote!=null) Instance.fontNote.Dispose();Instance.fontNote=(Font)value.Clone();Instance.OnGlobalChange();}
 		}
 
 		[System.ComponentModel.Browsable(false)]
 		public static Size UnitSize     
 		{
 			get{return Instance.size;}
-			set{Instance.size=value;if(Instance.OnGlobalChange!=null) Instance.OnGlobalChange();}
+			set{Instance.size=value;Instance.OnGlobalChange();}
 		}
 		#endregion
 
