@@ -76,7 +76,6 @@ namespace DorveNia.Global
 
 			url = url.Trim();
 			String[] names = url.Split('.');
-			int levelCount = names.Length ;
 
 			XmlNodeList nodes;
 			XmlElement element = configDoc.DocumentElement;
@@ -152,7 +151,6 @@ namespace DorveNia.Global
 			
 			url = url.Trim();
 			String[] names = url.Split('.');
-			int levelCount = names.Length ;
 
 			XmlNodeList nodes;
 			XmlElement element = configDoc.DocumentElement;
@@ -200,13 +198,13 @@ namespace DorveNia.Global
 				}
 			}
 			else if(value is int  || value is uint || value is short || value is ushort || value is long || 
-				value is ulong || value is ushort || value is uint || value is ulong || value is short || value is int  || value is long )
+				value is ulong )
 			{
 				strValue = value.ToString();
 				dataType = "number";
 			}
 			else if (value is int[]  || value is uint[] || value is short[] || value is ushort[] || value is long[] || 
-				value is ulong[] || value is ushort[] || value is uint[] || value is ulong[] || value is short[] || value is int[]  || value is long[] )
+				value is ulong[] )
 			{
 				dataType = "numberarray";
 				System.Collections.IEnumerable nLongs = (System.Collections.IEnumerable)value;
@@ -220,12 +218,12 @@ namespace DorveNia.Global
 					strValue += ",";
 				}
 			}
-			else if (value is float  || value is double || value is double )
+			else if (value is float  || value is double )
 			{
 				dataType = "float";
 				strValue = value.ToString();
 			}
-			else if (value is float[]  || value is double[] || value is double[] )
+			else if (value is float[]  || value is double[] )
 			{
 				dataType = "floatarray";
 				System.Collections.IEnumerable nDoubles = (System.Collections.IEnumerable)value;
