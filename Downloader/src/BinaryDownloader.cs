@@ -32,9 +32,7 @@ namespace Downloader
             if (!CheckPortName(portname))
                 return null;
 
-            BinaryDownloader downloader = new BinaryDownloader(portname);
-            
-            return downloader;
+            return new BinaryDownloader(portname);
         }
         //--------------------------------------------------
         //下载二进制数据到机器人
