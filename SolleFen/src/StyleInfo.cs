@@ -147,7 +147,7 @@ namespace SolleFen
 			Color clr=ColorFromString((string)config.ReadValue("Front.Pen.Color","#000000"));
 			float width=(float)(double)config.ReadValue("Front.Pen.Width",1.0);
 			penFront.Dispose();
-			penFront=new Pen(clr,(float)width);
+			penFront=new Pen(clr,width);
 
 			clr=ColorFromString((string)config.ReadValue("Front.Brush.Color","#101010"));
 			brushFront.Dispose();
