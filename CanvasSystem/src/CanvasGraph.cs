@@ -1038,7 +1038,7 @@ namespace CanvasSystem {
         StartUpdate();
         if (select_items != null) {
           foreach (CanvasItem item in select_items) {
-            item.Style = DrawStyle.Normal;
+            item.Style = DrawStyle.Regular;
 
           }
         }
@@ -1057,7 +1057,7 @@ namespace CanvasSystem {
         StartUpdate();
         if (select_items != null) {
           foreach (CanvasItem item in select_items) {
-            item.Style = DrawStyle.Constract;
+            item.Style = DrawStyle.Select;
           }
         }
         this.EndUpdate();

@@ -155,7 +155,7 @@ namespace CanvasSystem
         /// Whether the item is selected.
         /// </summary>
         public virtual bool Selected
-        { get { if (Locked == true && parent != null) return parent.Selected; return style == DrawStyle.Selected; } }
+        { get { if (Locked == true && parent != null) return parent.Selected; return style == DrawStyle.Select; } }
         /// <summary>
         /// Whether the item is in focus.
         /// </summary>

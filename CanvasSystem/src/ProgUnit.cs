@@ -23,7 +23,7 @@ namespace CanvasSystem
             shape = info.TypeShape;
             icon = info.Icon;
             text = info.Name;
-            style = DrawStyle.DrawStyleNorm;
+            style = DrawStyle.Regular;
         }
 
         /// <summary>
@@ -43,7 +43,7 @@ namespace CanvasSystem
             icon  = info.Icon;
             text  = info.Name;
 
-            style = DrawStyle.DrawStyleNorm;
+            style = DrawStyle.Regular;
 
             LockChild = true;
 
@@ -205,7 +205,7 @@ namespace CanvasSystem
             }
             set
             {
-                Style = value ? DrawStyle.DrawStyleSelected : DrawStyle.DrawStyleNorm;
+                Style = value ? DrawStyle.Select : DrawStyle.Regular;
             }
         }
         public override CanvasGraph Canvas
@@ -586,7 +586,7 @@ namespace CanvasSystem
         protected Size _szOffset;
         private string _Text = "";
         private Bitmap _bmpShape = null;
-        private DrawStyle _dsTemp = DrawStyle.DrawStyleNorm;
+        private DrawStyle _dsTemp = DrawStyle.Regular;
 
     }
 }

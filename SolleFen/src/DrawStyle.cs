@@ -1,19 +1,13 @@
 namespace SolleFen
 {
     /// <summary>
-    /// How an item is drawn. The canvas, the items and the shapes name the same state in
-    /// different words, so those names are one value.
+    /// How an item is drawn.
     /// </summary>
     public enum DrawStyle
     {
         Regular,
-        Normal = Regular,
-        DrawStyleNorm = Regular,
         Focus,
         Select,
-        Selected = Select,
-        DrawStyleSelected = Select,
-        Constract = Select,
         SelectedFrame
     }
 }
