@@ -128,8 +128,8 @@ namespace AllaRia
         private ToolStripMenuItem itemCut;
         private ToolStripMenuItem itemPaste;
         private ToolStripLabel _labStatus;
-        private System.Windows.Forms.Panel pictureBox1;
-        private System.Windows.Forms.Panel pictureBox2;
+        private System.Windows.Forms.Panel unitSelectTitle;
+        private System.Windows.Forms.Panel propPageTitle;
         private SplitContainer splitContainerLeft;
         private SplitContainer splitContainerMain;
         private TabControl tabControl;
@@ -156,9 +156,9 @@ namespace AllaRia
             _tbMain.ImageScalingSize = new Size(24, 24);
             InitializeComponent();
             if (!DesignMode)
-                pictureBox1.BackgroundImage = Resource1.insSel_Image;
+                unitSelectTitle.BackgroundImage = Resource1.insSel_Image;
             if (!DesignMode)
-                pictureBox2.BackgroundImage = Resource1.propTitle_Image;
+                propPageTitle.BackgroundImage = Resource1.propTitle_Image;
             toolContainer.TopToolStripPanel.Controls.Add(_tbMain);
             toolContainer.TopToolStripPanel.Show();
             toolContainer.ContentPanel.Controls.Add(splitContainerMain);
@@ -610,8 +610,8 @@ namespace AllaRia
             toolContainer = new ToolStripContainer();
             _MainStatus = new StatusStrip();
             splitContainerMain = new SplitContainer();
-            pictureBox1 = new System.Windows.Forms.Panel();
-            pictureBox2 = new System.Windows.Forms.Panel();
+            unitSelectTitle = new System.Windows.Forms.Panel();
+            propPageTitle = new System.Windows.Forms.Panel();
             splitContainerLeft = new SplitContainer();
             FSStatusHelp = new ToolStripStatusLabel();
             _MainStatus.Items.AddRange(new ToolStripItem[] { FSStatusHelp });
@@ -633,9 +633,9 @@ namespace AllaRia
             // splitContainerLeft
             //
             splitContainerLeft.Panel1.Controls.Add(_unitSelect);
-            splitContainerLeft.Panel1.Controls.Add(pictureBox1);
+            splitContainerLeft.Panel1.Controls.Add(unitSelectTitle);
             splitContainerLeft.Panel2.Controls.Add(_propPage);
-            splitContainerLeft.Panel2.Controls.Add(pictureBox2);
+            splitContainerLeft.Panel2.Controls.Add(propPageTitle);
             //
             // _unitSelect
             //
@@ -682,23 +682,23 @@ namespace AllaRia
             splitContainerMain.TabIndex = 0;
             splitContainerMain.Text = "splitContainerMain";
             //
-            // pictureBox1
+            // unitSelectTitle
             //
-            pictureBox1.Dock = System.Windows.Forms.DockStyle.Top;
-            pictureBox1.Name = "pictureBox1";
-            pictureBox1.Size = new System.Drawing.Size(197, 41);
-            pictureBox1.MinimumSize = new System.Drawing.Size(0, 41);
-            pictureBox1.TabIndex = 0;
-            pictureBox1.TabStop = false;
+            unitSelectTitle.Dock = System.Windows.Forms.DockStyle.Top;
+            unitSelectTitle.Name = "unitSelectTitle";
+            unitSelectTitle.Size = new System.Drawing.Size(197, 41);
+            unitSelectTitle.MinimumSize = new System.Drawing.Size(0, 41);
+            unitSelectTitle.TabIndex = 0;
+            unitSelectTitle.TabStop = false;
             //
-            // pictureBox2
+            // propPageTitle
             //
-            pictureBox2.Dock = System.Windows.Forms.DockStyle.Top;
-            pictureBox2.Name = "pictureBox2";
-            pictureBox2.Size = new System.Drawing.Size(197, 41);
-            pictureBox2.MinimumSize = new System.Drawing.Size(0, 41);
-            pictureBox2.TabIndex = 0;
-            pictureBox2.TabStop = false;
+            propPageTitle.Dock = System.Windows.Forms.DockStyle.Top;
+            propPageTitle.Name = "propPageTitle";
+            propPageTitle.Size = new System.Drawing.Size(197, 41);
+            propPageTitle.MinimumSize = new System.Drawing.Size(0, 41);
+            propPageTitle.TabIndex = 0;
+            propPageTitle.TabStop = false;
             //
             // FSStatusHelp
             //
