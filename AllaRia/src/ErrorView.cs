@@ -80,8 +80,7 @@ namespace AllaRia
         }
 
         /// <summary>
-        /// Continue returns Yes; the button named btnOK is labelled Cancel and returns No, which
-        /// lets the caller tell the two apart.
+        /// Continue returns Yes; Cancel returns No, which lets the caller tell the two apart.
         /// </summary>
         private void btnYES_Click(object sender, EventArgs e)
         {
@@ -89,7 +88,7 @@ namespace AllaRia
             Close();
         }
 
-        private void btnOK_Click(object sender, EventArgs e)
+        private void btnCancel_Click(object sender, EventArgs e)
         {
             DialogResult = DialogResult.No;
             Close();
@@ -139,7 +138,7 @@ namespace AllaRia
         {
             System.ComponentModel.ComponentResourceManager resources = new System.ComponentModel.ComponentResourceManager(typeof(ErrorView));
             this.errorList = new System.Windows.Forms.ListBox();
-            this.btnOK = new System.Windows.Forms.Button();
+            this.btnCancel = new System.Windows.Forms.Button();
             this.label1 = new System.Windows.Forms.Label();
             this.btnYES = new System.Windows.Forms.Button();
             this.SuspendLayout();
@@ -161,14 +160,14 @@ namespace AllaRia
             this.errorList.DrawItem += new System.Windows.Forms.DrawItemEventHandler(this.DrawListItem);
             this.errorList.SelectedIndexChanged += new System.EventHandler(this.OnSelect);
             // 
-            // btnOK
+            // btnCancel
             // 
-            this.btnOK.Location = new System.Drawing.Point(345, 54);
-            this.btnOK.Name = "btnOK";
-            this.btnOK.Size = new System.Drawing.Size(83, 23);
-            this.btnOK.TabIndex = 1;
-            this.btnOK.Text = "Cancel";
-            this.btnOK.Click += new System.EventHandler(this.btnOK_Click);
+            this.btnCancel.Location = new System.Drawing.Point(345, 54);
+            this.btnCancel.Name = "btnCancel";
+            this.btnCancel.Size = new System.Drawing.Size(83, 23);
+            this.btnCancel.TabIndex = 1;
+            this.btnCancel.Text = "Cancel";
+            this.btnCancel.Click += new System.EventHandler(this.btnCancel_Click);
             // 
             // label1
             // 
@@ -193,7 +192,7 @@ namespace AllaRia
             this.ClientSize = new System.Drawing.Size(433, 339);
             this.Controls.Add(this.btnYES);
             this.Controls.Add(this.label1);
-            this.Controls.Add(this.btnOK);
+            this.Controls.Add(this.btnCancel);
             this.Controls.Add(this.errorList);
             this.Icon = ((System.Drawing.Icon)(resources.GetObject("$this.Icon")));
             this.Name = "ErrorView";
@@ -206,7 +205,7 @@ namespace AllaRia
 
         private System.ComponentModel.IContainer components;
         private System.Windows.Forms.ListBox errorList;
-        private System.Windows.Forms.Button btnOK;
+        private System.Windows.Forms.Button btnCancel;
         private System.Windows.Forms.Label label1;
         private System.Windows.Forms.Button btnYES;
     }
