@@ -107,7 +107,6 @@ namespace AllaRia
             // DrawBackground paints the highlight of a selected item; Mono's e.BackColor stays the
             // list's colour, so filling with it hid the selected item's text.
             e.DrawBackground();
-            SolidBrush bgBrush = new SolidBrush(e.BackColor);
             Brush lbBrush = new SolidBrush(e.ForeColor);
             bool selected = (e.State & DrawItemState.Focus) == DrawItemState.Focus;
             // draw focus rectangle
@@ -119,8 +118,7 @@ namespace AllaRia
             // border.
             colBounds.Inflate(-2, -2);
             g.DrawString(lString, e.Font, lbBrush, colBounds);
-            // Both brushes are created for each item drawn and disposed here.
-            bgBrush.Dispose();
+            // The brush is created for each item drawn and disposed here.
             lbBrush.Dispose();
         }
 
