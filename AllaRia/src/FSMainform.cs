@@ -140,14 +140,12 @@ namespace AllaRia
         #region Constructor,Destructor,Initializations...
         public FSMainForm()
         {
-            string InstallPath = CommonFunctions.InstallPath;
             Splash sp = new Splash();
             sp.Show();
             // Double buffering and painting only in WM_PAINT reduce flicker.
             this.SetStyle(ControlStyles.OptimizedDoubleBuffer, true);//reduce flicks
             this.SetStyle(ControlStyles.AllPaintingInWmPaint, true);
 
-            ComponentResourceManager resources = new ComponentResourceManager(typeof(FSMainForm));
             // The toolbar and context menu are built before InitializeComponent, because _tbMain
             // has to exist for ImageScalingSize. The toolbar can only be placed after
             // toolContainer is created inside InitializeComponent.
@@ -262,7 +260,6 @@ namespace AllaRia
             _tbMain.GripStyle = ToolStripGripStyle.Hidden;
             _tbMain.Dock = DockStyle.None;
             _tbMain.RenderMode = ToolStripRenderMode.Professional;
-            new ToolStripSeparator();
             ToolStripButton btnNew = CreateToolButton("btnNew", "New"
                               , CommonFunctions.InstallPath + "images\\ui\\toolbar\\filenew.png", "Creat New Graph Program"
                               , new System.EventHandler(OnFileNew)
@@ -1694,7 +1691,6 @@ namespace AllaRia
 
         protected void OpenGraFile(String strFileName)
         {
-            string uplocalFilePath = strFileName;
             Program program = new Program("UnNamed");
             FSProgView view = new FSProgView(program);
             view.Canvas.RecordUndo = false;
@@ -1713,8 +1709,8 @@ namespace AllaRia
             // This relies on the page selected two lines above, so the new view must be added and
             // selected before this call.
             CanvasGraph graph = ActiveGraph;
-            graph.Load(uplocalFilePath);
-            string path = uplocalFilePath;
+            graph.Load(strFileName);
+            string path = strFileName;
             int nstart = path.LastIndexOfAny(new char[] { '\\', '/' });
             if (nstart >= 0)
             {
