@@ -1379,15 +1379,15 @@ namespace AllaRia
                 int x = graph.ContentRect.Right + 150;
                 int y = 50;
 
-                ProgUnit InitUnit = new ProgUnit(new Point(x, y), progress.InstStart.InstType);
-                InitUnit.InstObject = progress.InstStart;
-                InitUnit.Canvas = graph;
+                ProgUnit startUnit = new ProgUnit(new Point(x, y), progress.InstStart.InstType);
+                startUnit.InstObject = progress.InstStart;
+                startUnit.Canvas = graph;
 
-                ProgUnit cleanUnit = new ProgUnit(new Point(x, y + 300), progress.InstEnd.InstType);
-                cleanUnit.InstObject = progress.InstEnd;
-                cleanUnit.Canvas = graph;
+                ProgUnit endUnit = new ProgUnit(new Point(x, y + 300), progress.InstEnd.InstType);
+                endUnit.InstObject = progress.InstEnd;
+                endUnit.Canvas = graph;
 
-                LinkLine line = new LinkLine(InitUnit.MainOutput, cleanUnit.Input);
+                LinkLine line = new LinkLine(startUnit.MainOutput, endUnit.Input);
                 line.Canvas = graph;
                 line.UpdatePoints();
                 // The undo history is discarded after adding a progress. Neither this addition nor
@@ -1501,15 +1501,15 @@ namespace AllaRia
                     int x = cg.ContentRect.Right+ 150;
                     int y = 50;
 
-                    ProgUnit InitUnit = new ProgUnit(new Point(x, y), newProgress.InstStart.InstType);
-                    InitUnit.InstObject = newProgress.InstStart;
-                    InitUnit.Canvas = cg;
+                    ProgUnit startUnit = new ProgUnit(new Point(x, y), newProgress.InstStart.InstType);
+                    startUnit.InstObject = newProgress.InstStart;
+                    startUnit.Canvas = cg;
 
-                    ProgUnit cleanUnit = new ProgUnit(new Point(x, y + 300), newProgress.InstEnd.InstType);
-                    cleanUnit.InstObject = newProgress.InstEnd;
-                    cleanUnit.Canvas = cg;
+                    ProgUnit endUnit = new ProgUnit(new Point(x, y + 300), newProgress.InstEnd.InstType);
+                    endUnit.InstObject = newProgress.InstEnd;
+                    endUnit.Canvas = cg;
 
-                    LinkLine line = new LinkLine(InitUnit.MainOutput, cleanUnit.Input);
+                    LinkLine line = new LinkLine(startUnit.MainOutput, endUnit.Input);
                     line.Canvas = cg;
                     line.UpdatePoints();
                     cg.ClearUndo();
