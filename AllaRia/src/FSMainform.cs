@@ -219,7 +219,7 @@ namespace AllaRia
             itemCopy = CreateMenuItem("btnCopy", "Copy", Keys.None
                      , CommonFunctions.InstallPath + "images\\ui\\toolbar\\editcopy.png", new EventHandler(OnEditCopy)
                      , false);
-            itemCut = CreateMenuItem("btnCopy", "Cut", Keys.None
+            itemCut = CreateMenuItem("btnCut", "Cut", Keys.None
                      , CommonFunctions.InstallPath + "images\\ui\\toolbar\\editcut.png", new EventHandler(OnEditCut)
                      , false);
             itemPaste = CreateMenuItem("btnPaste", "Paste", Keys.None
