@@ -203,8 +203,8 @@ namespace AllaRia
           SystemInfomation.AssembleSystem.Instance;
         // The completion message appears only when Download returns non-null; exceptions are shown
         // with their message.
-        if (downloader.Download(_binary, this, (uint)system.DownloadGroupLength,
-         (uint)system.DownloadDelay) != null)
+        if (downloader.Download(_binary, this, system.DownloadGroupLength,
+         system.DownloadDelay) != null)
         {
           MessageBox.Show("Download Complete!\n");
         }

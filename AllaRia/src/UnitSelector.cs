@@ -75,7 +75,7 @@ namespace AllaRia
                                 // The count before Add is the index the new icon gets. With the
                                 // three base images, the first icon gets index 3.
                                 imageIndex = this.ImageList.Images.Count;
-                                this.ImageList.Images.Add((Image)iInfo.Icon);
+                                this.ImageList.Images.Add(iInfo.Icon);
                             }
 
                             TreeNode _node = node.Nodes.Add(iInfo.Name);
