@@ -40,12 +40,12 @@ namespace AllaRia
           throw new Exception("Can not download the empty program!");
       }
       _program = program;
-      AssembleCompiler.AsmCompiler csaasm =
+      AssembleCompiler.AsmCompiler compiler =
        new AssembleCompiler.AsmCompiler(_program.CompileToString());
       // _strCompile is the listing shown to the user; _binary is the byte array that gets
       // downloaded.
-      _strCompile = csaasm.Source;
-      _binary = csaasm.Binary.ToArray();
+      _strCompile = compiler.Source;
+      _binary = compiler.Binary.ToArray();
       int iLength = _binary.Length;
 
       _strCompile += "\r\n";
@@ -57,7 +57,7 @@ namespace AllaRia
       _strCompile = _strCompile + ";Length:" + iLength + "\r\n";
       _strCompile += ";===========================\r\n";
 
-      IEnumerator<byte> iter = csaasm.Binary.GetEnumerator();
+      IEnumerator<byte> iter = compiler.Binary.GetEnumerator();
       // The enumerator is moved onto the first byte here. Each inner step then reads Current
       // before advancing, so bytes and offsets stay in step. With zero bytes the loop never runs
       // and only the header is shown.
@@ -110,10 +110,10 @@ namespace AllaRia
                     statement = "\n\tNOP\n\tJUMP INTR\n" + statement;
                 }
             }
-            AssembleCompiler.AsmCompiler csaasm =
+            AssembleCompiler.AsmCompiler compiler =
              new AssembleCompiler.AsmCompiler(statement);
-            _strCompile = csaasm.Source;
-            _binary = csaasm.Binary.ToArray();
+            _strCompile = compiler.Source;
+            _binary = compiler.Binary.ToArray();
             int iLength = _binary.Length;
 
             _strCompile += "\r\n";
@@ -124,7 +124,7 @@ namespace AllaRia
             _strCompile = _strCompile + ";Length:" + iLength + "\r\n";
             _strCompile += ";===========================\r\n";
 
-            IEnumerator<byte> iter = csaasm.Binary.GetEnumerator();
+            IEnumerator<byte> iter = compiler.Binary.GetEnumerator();
             iter.MoveNext();
             for (int iBase = 0; iBase < iLength; iBase += 8)
             {
