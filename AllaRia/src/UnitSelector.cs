@@ -78,9 +78,9 @@ namespace AllaRia
                                 this.ImageList.Images.Add(iInfo.Icon);
                             }
 
-                            TreeNode _node = node.Nodes.Add(iInfo.Name);
-                            _node.ImageIndex = imageIndex;
-                            _node.SelectedImageIndex = imageIndex;
+                            TreeNode typeNode = node.Nodes.Add(iInfo.Name);
+                            typeNode.ImageIndex = imageIndex;
+                            typeNode.SelectedImageIndex = imageIndex;
                         }
                     }
                 }
