@@ -128,8 +128,8 @@ namespace AllaRia
         private ToolStripMenuItem itemCut;
         private ToolStripMenuItem itemPaste;
         private ToolStripLabel _labStatus;
-        private System.Windows.Forms.Panel pictureBox1;
-        private System.Windows.Forms.Panel pictureBox2;
+        private System.Windows.Forms.Panel unitSelectTitle;
+        private System.Windows.Forms.Panel propPageTitle;
         private SplitContainer splitContainerLeft;
         private SplitContainer splitContainerMain;
         private TabControl tabControl;
@@ -140,14 +140,12 @@ namespace AllaRia
         #region Constructor,Destructor,Initializations...
         public FSMainForm()
         {
-            string InstallPath = CommonFunctions.InstallPath;
             Splash sp = new Splash();
             sp.Show();
             // Double buffering and painting only in WM_PAINT reduce flicker.
             this.SetStyle(ControlStyles.OptimizedDoubleBuffer, true);//reduce flicks
             this.SetStyle(ControlStyles.AllPaintingInWmPaint, true);
 
-            ComponentResourceManager resources = new ComponentResourceManager(typeof(FSMainForm));
             // The toolbar and context menu are built before InitializeComponent, because _tbMain
             // has to exist for ImageScalingSize. The toolbar can only be placed after
             // toolContainer is created inside InitializeComponent.
@@ -156,9 +154,9 @@ namespace AllaRia
             _tbMain.ImageScalingSize = new Size(24, 24);
             InitializeComponent();
             if (!DesignMode)
-                pictureBox1.BackgroundImage = Resource1.insSel_Image;
+                unitSelectTitle.BackgroundImage = Resource1.insSel_Image;
             if (!DesignMode)
-                pictureBox2.BackgroundImage = Resource1.propTitle_Image;
+                propPageTitle.BackgroundImage = Resource1.propTitle_Image;
             toolContainer.TopToolStripPanel.Controls.Add(_tbMain);
             toolContainer.TopToolStripPanel.Show();
             toolContainer.ContentPanel.Controls.Add(splitContainerMain);
@@ -221,7 +219,7 @@ namespace AllaRia
             itemCopy = CreateMenuItem("btnCopy", "Copy", Keys.None
                      , CommonFunctions.InstallPath + "images\\ui\\toolbar\\editcopy.png", new EventHandler(OnEditCopy)
                      , false);
-            itemCut = CreateMenuItem("btnCopy", "Cut", Keys.None
+            itemCut = CreateMenuItem("btnCut", "Cut", Keys.None
                      , CommonFunctions.InstallPath + "images\\ui\\toolbar\\editcut.png", new EventHandler(OnEditCut)
                      , false);
             itemPaste = CreateMenuItem("btnPaste", "Paste", Keys.None
@@ -262,7 +260,6 @@ namespace AllaRia
             _tbMain.GripStyle = ToolStripGripStyle.Hidden;
             _tbMain.Dock = DockStyle.None;
             _tbMain.RenderMode = ToolStripRenderMode.Professional;
-            new ToolStripSeparator();
             ToolStripButton btnNew = CreateToolButton("btnNew", "New"
                               , CommonFunctions.InstallPath + "images\\ui\\toolbar\\filenew.png", "Creat New Graph Program"
                               , new System.EventHandler(OnFileNew)
@@ -610,8 +607,8 @@ namespace AllaRia
             toolContainer = new ToolStripContainer();
             _MainStatus = new StatusStrip();
             splitContainerMain = new SplitContainer();
-            pictureBox1 = new System.Windows.Forms.Panel();
-            pictureBox2 = new System.Windows.Forms.Panel();
+            unitSelectTitle = new System.Windows.Forms.Panel();
+            propPageTitle = new System.Windows.Forms.Panel();
             splitContainerLeft = new SplitContainer();
             FSStatusHelp = new ToolStripStatusLabel();
             _MainStatus.Items.AddRange(new ToolStripItem[] { FSStatusHelp });
@@ -633,9 +630,9 @@ namespace AllaRia
             // splitContainerLeft
             //
             splitContainerLeft.Panel1.Controls.Add(_unitSelect);
-            splitContainerLeft.Panel1.Controls.Add(pictureBox1);
+            splitContainerLeft.Panel1.Controls.Add(unitSelectTitle);
             splitContainerLeft.Panel2.Controls.Add(_propPage);
-            splitContainerLeft.Panel2.Controls.Add(pictureBox2);
+            splitContainerLeft.Panel2.Controls.Add(propPageTitle);
             //
             // _unitSelect
             //
@@ -682,23 +679,23 @@ namespace AllaRia
             splitContainerMain.TabIndex = 0;
             splitContainerMain.Text = "splitContainerMain";
             //
-            // pictureBox1
+            // unitSelectTitle
             //
-            pictureBox1.Dock = System.Windows.Forms.DockStyle.Top;
-            pictureBox1.Name = "pictureBox1";
-            pictureBox1.Size = new System.Drawing.Size(197, 41);
-            pictureBox1.MinimumSize = new System.Drawing.Size(0, 41);
-            pictureBox1.TabIndex = 0;
-            pictureBox1.TabStop = false;
+            unitSelectTitle.Dock = System.Windows.Forms.DockStyle.Top;
+            unitSelectTitle.Name = "unitSelectTitle";
+            unitSelectTitle.Size = new System.Drawing.Size(197, 41);
+            unitSelectTitle.MinimumSize = new System.Drawing.Size(0, 41);
+            unitSelectTitle.TabIndex = 0;
+            unitSelectTitle.TabStop = false;
             //
-            // pictureBox2
+            // propPageTitle
             //
-            pictureBox2.Dock = System.Windows.Forms.DockStyle.Top;
-            pictureBox2.Name = "pictureBox2";
-            pictureBox2.Size = new System.Drawing.Size(197, 41);
-            pictureBox2.MinimumSize = new System.Drawing.Size(0, 41);
-            pictureBox2.TabIndex = 0;
-            pictureBox2.TabStop = false;
+            propPageTitle.Dock = System.Windows.Forms.DockStyle.Top;
+            propPageTitle.Name = "propPageTitle";
+            propPageTitle.Size = new System.Drawing.Size(197, 41);
+            propPageTitle.MinimumSize = new System.Drawing.Size(0, 41);
+            propPageTitle.TabIndex = 0;
+            propPageTitle.TabStop = false;
             //
             // FSStatusHelp
             //
@@ -1382,15 +1379,15 @@ namespace AllaRia
                 int x = graph.ContentRect.Right + 150;
                 int y = 50;
 
-                ProgUnit InitUnit = new ProgUnit(new Point(x, y), progress.InstStart.InstType);
-                InitUnit.InstObject = progress.InstStart;
-                InitUnit.Canvas = graph;
+                ProgUnit startUnit = new ProgUnit(new Point(x, y), progress.InstStart.InstType);
+                startUnit.InstObject = progress.InstStart;
+                startUnit.Canvas = graph;
 
-                ProgUnit cleanUnit = new ProgUnit(new Point(x, y + 300), progress.InstEnd.InstType);
-                cleanUnit.InstObject = progress.InstEnd;
-                cleanUnit.Canvas = graph;
+                ProgUnit endUnit = new ProgUnit(new Point(x, y + 300), progress.InstEnd.InstType);
+                endUnit.InstObject = progress.InstEnd;
+                endUnit.Canvas = graph;
 
-                LinkLine line = new LinkLine(InitUnit.MainOutput, cleanUnit.Input);
+                LinkLine line = new LinkLine(startUnit.MainOutput, endUnit.Input);
                 line.Canvas = graph;
                 line.UpdatePoints();
                 // The undo history is discarded after adding a progress. Neither this addition nor
@@ -1504,15 +1501,15 @@ namespace AllaRia
                     int x = cg.ContentRect.Right+ 150;
                     int y = 50;
 
-                    ProgUnit InitUnit = new ProgUnit(new Point(x, y), newProgress.InstStart.InstType);
-                    InitUnit.InstObject = newProgress.InstStart;
-                    InitUnit.Canvas = cg;
+                    ProgUnit startUnit = new ProgUnit(new Point(x, y), newProgress.InstStart.InstType);
+                    startUnit.InstObject = newProgress.InstStart;
+                    startUnit.Canvas = cg;
 
-                    ProgUnit cleanUnit = new ProgUnit(new Point(x, y + 300), newProgress.InstEnd.InstType);
-                    cleanUnit.InstObject = newProgress.InstEnd;
-                    cleanUnit.Canvas = cg;
+                    ProgUnit endUnit = new ProgUnit(new Point(x, y + 300), newProgress.InstEnd.InstType);
+                    endUnit.InstObject = newProgress.InstEnd;
+                    endUnit.Canvas = cg;
 
-                    LinkLine line = new LinkLine(InitUnit.MainOutput, cleanUnit.Input);
+                    LinkLine line = new LinkLine(startUnit.MainOutput, endUnit.Input);
                     line.Canvas = cg;
                     line.UpdatePoints();
                     cg.ClearUndo();
@@ -1694,7 +1691,6 @@ namespace AllaRia
 
         protected void OpenGraFile(String strFileName)
         {
-            string uplocalFilePath = strFileName;
             Program program = new Program("UnNamed");
             FSProgView view = new FSProgView(program);
             view.Canvas.RecordUndo = false;
@@ -1713,8 +1709,8 @@ namespace AllaRia
             // This relies on the page selected two lines above, so the new view must be added and
             // selected before this call.
             CanvasGraph graph = ActiveGraph;
-            graph.Load(uplocalFilePath);
-            string path = uplocalFilePath;
+            graph.Load(strFileName);
+            string path = strFileName;
             int nstart = path.LastIndexOfAny(new char[] { '\\', '/' });
             if (nstart >= 0)
             {

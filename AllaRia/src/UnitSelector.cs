@@ -75,12 +75,12 @@ namespace AllaRia
                                 // The count before Add is the index the new icon gets. With the
                                 // three base images, the first icon gets index 3.
                                 imageIndex = this.ImageList.Images.Count;
-                                this.ImageList.Images.Add((Image)iInfo.Icon);
+                                this.ImageList.Images.Add(iInfo.Icon);
                             }
 
-                            TreeNode _node = node.Nodes.Add(iInfo.Name);
-                            _node.ImageIndex = imageIndex;
-                            _node.SelectedImageIndex = imageIndex;
+                            TreeNode typeNode = node.Nodes.Add(iInfo.Name);
+                            typeNode.ImageIndex = imageIndex;
+                            typeNode.SelectedImageIndex = imageIndex;
                         }
                     }
                 }
