@@ -2304,10 +2304,10 @@ namespace CanvasSystem {
 
             if (unit.InstObject != null) {
               switch (unit.InstObject.InstClass) {
-                case InstructionType.InstMain:
-                case InstructionType.InstFunction:
+                case InstructionType.MAINSTART:
+                case InstructionType.SUBSTART:
                 case InstructionType.InstEvent:
-                case InstructionType.InstInterrupt:
+                case InstructionType.INTENTRY:
                   MessageBox.Show("Command \"" + unit.InstObject.InstType.Name + "\"can not be removed", "Remove");
                   this.EndUpdate();
                   return;

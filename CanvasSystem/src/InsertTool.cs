@@ -70,12 +70,11 @@ namespace CanvasSystem
                     if (ln != null)
                     {
                         unit = ln.StartUnit;
-                        // Lines leaving LOOP or RPT blocks other than by the main output cannot
+                        // Lines leaving loop start blocks other than by the main output cannot
                         // take an insertion; the drag returns and the previous highlight stays.
                         if (unit != null && unit.InstObject != null && ln.FromMainOut == false)
                         {
-                            if (unit.InstObject.InstClass == QuaviVio.SystemInfomation.InstructionType.LOOP
-                                || unit.InstObject.InstClass == QuaviVio.SystemInfomation.InstructionType.RPT)
+                            if (unit.InstObject.InstClass == QuaviVio.SystemInfomation.InstructionType.LOOPSTART)
                             {
                                 return;
                             }
@@ -160,10 +159,10 @@ namespace CanvasSystem
 
                     IF_only_put_on_left_flag = false;
 
-                    // Set for a line coming from an IF_CMP_Z block's side output; both branches
+                    // Set for a line coming from a CONDITION block's side output; both branches
                     // below currently create the instruction the same way.
                     if (insp != null &&
-                        insp.InstClass == QuaviVio.SystemInfomation.InstructionType.IF_CMP_Z &&
+                        insp.InstClass == QuaviVio.SystemInfomation.InstructionType.CONDITION &&
                         !_line.FromMainOut)
                     {
                         IF_only_put_on_left_flag = true;
@@ -213,10 +212,10 @@ namespace CanvasSystem
                     LinkLine lastLine = new LinkLine(oldnod.MainOutput, outPoint.Input);
                     lastLine.Canvas = Canvas;
                     lastLine.UpdatePoints();
-                    // An IF_CMP_Z block also gets its side output joined to the same end block, so
+                    // A CONDITION block also gets its side output joined to the same end block, so
                     // both branches rejoin.
                     if( oldnod.InstObject!= null && 
-                       oldnod.InstObject.InstClass  == QuaviVio.SystemInfomation.InstructionType.IF_CMP_Z )
+                       oldnod.InstObject.InstClass  == QuaviVio.SystemInfomation.InstructionType.CONDITION )
                     {
                         LinkLine subLine = new LinkLine(oldnod.SubOutput, outPoint.Input);
                         subLine.Canvas = Canvas;

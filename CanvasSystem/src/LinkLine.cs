@@ -554,8 +554,8 @@ namespace CanvasSystem
 				p = new Pen(Color.Blue);
 			}
 			else if(StartUnit != null && StartUnit.InstObject != null &&
-				(StartUnit.InstObject.InstClass ==QuaviVio.SystemInfomation.InstructionType.Branch ||
-				StartUnit.InstObject.InstClass == QuaviVio.SystemInfomation.InstructionType.Loop && StartUnit.InstObject.InstType.Name == "Unlimit Loop End" ) &&
+				(StartUnit.InstObject.InstClass ==QuaviVio.SystemInfomation.InstructionType.JUMP ||
+				StartUnit.InstObject.InstClass == QuaviVio.SystemInfomation.InstructionType.LOOPEND && StartUnit.InstObject.InstType.Name == "Unlimit Loop End" ) &&
 				FromMainOut)
 			{
 				p = new Pen(Color.Gray);

@@ -13,9 +13,9 @@ namespace CanvasSystem
         public ProgUnit(Guid id, SystemInfomation.InstructionTypeInfo info)
             : base(id)
         {
-            // Loop and branch start units put their branch port on the left; all other units
+            // Loop end and jump units put their branch port on the left; all other units
             // default to the right.
-            if (info.InstType == SystemInfomation.InstructionType.LoopStart || info.InstType == SystemInfomation.InstructionType.BranchStart)
+            if (info.InstType == SystemInfomation.InstructionType.LOOPEND || info.InstType == SystemInfomation.InstructionType.JUMP)
             {
                 _bRightGo = false;
             }
@@ -32,7 +32,7 @@ namespace CanvasSystem
         /// </summary>
         public ProgUnit(Point p, SystemInfomation.InstructionTypeInfo info)
         {
-            if (info.InstType == SystemInfomation.InstructionType.LoopStart || info.InstType == SystemInfomation.InstructionType.BranchStart)
+            if (info.InstType == SystemInfomation.InstructionType.LOOPEND || info.InstType == SystemInfomation.InstructionType.JUMP)
             {
                 _bRightGo = false;
             }
@@ -77,7 +77,7 @@ namespace CanvasSystem
                 //子进程的头指令是否道理显示
                 if (InstObject != null
                     && InstObject.OwnProgress != null
-                    &&!InstObject.OwnProgress.Shown && InstObject.InstClass!=SystemInfomation.InstructionType.Loop)
+                    &&!InstObject.OwnProgress.Shown && InstObject.InstClass!=SystemInfomation.InstructionType.LOOPEND)
                     return true;
 
                 return base.Hide;
@@ -343,7 +343,7 @@ namespace CanvasSystem
             if (null != InstObject)
             {
                 //如果是条件语句，绘制上面的Yes和下面的No
-                if (InstObject.InstClass == SystemInfomation.InstructionType.Judge)
+                if (InstObject.InstClass == SystemInfomation.InstructionType.CONDITION)
                 {
                     if (InstObject.InstType.Name.Contains("Sensor"))
                     {

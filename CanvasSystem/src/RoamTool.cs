@@ -81,7 +81,7 @@ namespace CanvasSystem
                     ProgUnit item = (ProgUnit)list[0];
                     // A loop whose body is folded selects its whole sub-progress instead of the
                     // single unit, and returns before the unit is selected.
-                    if (item.InstObject.InstClass == SystemInfomation.InstructionType.Loop)
+                    if (item.InstObject.InstClass == SystemInfomation.InstructionType.LOOPEND)
                     {
                         if (!item.InstObject.OwnProgress.Shown)
                         {
@@ -117,8 +117,8 @@ namespace CanvasSystem
                         ProgUnit item = (ProgUnit)list[0];
                         // A folded loop or branch drags its whole body along by first selecting
                         // its sub-progress.
-                        if (item.InstObject.InstClass == SystemInfomation.InstructionType.Loop
-                            || item.InstObject.InstClass == SystemInfomation.InstructionType.Conditional)
+                        if (item.InstObject.InstClass == SystemInfomation.InstructionType.LOOPEND
+                            || item.InstObject.InstClass == SystemInfomation.InstructionType.CONDITION)
                         {
                             //选择子进程单元
                             if (!item.InstObject.OwnProgress.Shown)
@@ -199,8 +199,8 @@ namespace CanvasSystem
                         // body.
                         Canvas.EditItem(item.InstObject);   //显示编辑对话框
                         Instruction progInstius = item.InstObject;
-                        if (SystemInfomation.InstructionType.Loop == progInstius.InstClass ||
-                            SystemInfomation.InstructionType.Conditional == progInstius.InstClass)
+                        if (SystemInfomation.InstructionType.LOOPEND == progInstius.InstClass ||
+                            SystemInfomation.InstructionType.CONDITION == progInstius.InstClass)
                         {
                             Progress progLoop = progInstius.OwnProgress;
                             progLoop.Shown = !progLoop.Shown;
