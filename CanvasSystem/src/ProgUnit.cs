@@ -474,7 +474,7 @@ namespace CanvasSystem
                 if (_ins != null && _ins.View!=(InstructionView)this)
                 {
                     shape = _ins.InstType.TypeShape;
-                    icon = _ins.InstType.TypeIcon;
+                    icon = _ins.InstType.Icon;
                     text = _ins.InstType.Name;
                     _ins.View = this;
                 }

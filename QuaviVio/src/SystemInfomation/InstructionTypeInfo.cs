@@ -91,7 +91,6 @@ namespace QuaviVio.SystemInfomation
         public InstructionType InstType { get { return _type; } }
         public Shape TypeShape { get { return _shape; } }
         public Bitmap Icon { get { return _icon; } }
-        public Bitmap TypeIcon { get { return _icon; } }
         public bool HasPortIn { get { return _portIn; } }
         public bool HasPortNext { get { return _portNext; } }
         public bool HasPortGo { get { return _portGo; } }
