@@ -137,36 +137,36 @@ namespace QuaviVio
         internal static Progress Create(Program prog, PROGRESSTYPE type, string name)
         {
             Progress progress = new Progress();
-            Instruction inst1 = null;
-            Instruction inst2 = null;
+            Instruction end = null;
+            Instruction start = null;
 
-            InstClass liprogress = InstructionTypeBase.Instance.ClassByName("Progress boundary");
+            InstClass boundaries = InstructionTypeBase.Instance.ClassByName("Progress boundary");
 
-            if (liprogress == null)
+            if (boundaries == null)
                 return null;
 
             if (type == PROGRESSTYPE.SUBPROGRAM)
             {
-                inst2 = Instruction.Create(progress, liprogress.TypeByName("Sub Entry"));
-                inst1 = Instruction.Create(progress, liprogress.TypeByName("Sub Return"));
+                start = Instruction.Create(progress, boundaries.TypeByName("Sub Entry"));
+                end = Instruction.Create(progress, boundaries.TypeByName("Sub Return"));
             }
             else if (type == PROGRESSTYPE.INTERRUPT)
             {
-                inst2 = Instruction.Create(progress, liprogress.TypeByName("Int Entry"));
-                inst1 = Instruction.Create(progress, liprogress.TypeByName("Int Return"));
+                start = Instruction.Create(progress, boundaries.TypeByName("Int Entry"));
+                end = Instruction.Create(progress, boundaries.TypeByName("Int Return"));
             }
             else
             {
-                inst2 = Instruction.Create(progress, liprogress.TypeByName("Start"));
-                inst1 = Instruction.Create(progress, liprogress.TypeByName("End"));
+                start = Instruction.Create(progress, boundaries.TypeByName("Start"));
+                end = Instruction.Create(progress, boundaries.TypeByName("End"));
             }
 
-            if(inst2 == null || inst1 == null)
+            if(start == null || end == null)
                 return null;
 
             progress._program = prog;
-            progress._insStart = inst2;
-            progress._insEnd = inst1;
+            progress._insStart = start;
+            progress._insEnd = end;
             progress._progresstype = type;
             progress._name = name;
             return progress;
