@@ -185,9 +185,8 @@ namespace QuaviVio
             // Two checks over the linked instruction order: connection errors per instruction,
             // then loop nesting.
             List<Instruction> insts = FSFlowLinker.Compile(this);
-            foreach (Instruction inst in insts)
+            foreach (Instruction i in insts)
             {
-                Instruction i = inst;
                 bool bErr = false;
                 string strErr = "Instruction Connection Error!";
 
@@ -239,10 +238,8 @@ namespace QuaviVio
             // unmatched.
             Stack<Instruction> stk = new Stack<Instruction>();
 
-            foreach (Instruction inst in insts)
+            foreach (Instruction i in insts)
             {
-                Instruction i = inst;
-
                 if (i.InstClass == InstructionType.LOOPSTART)
                 {
                     stk.Push(i);

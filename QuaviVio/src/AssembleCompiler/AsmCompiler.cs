@@ -139,9 +139,8 @@ namespace QuaviVio.AssembleCompiler
         {
             PreCompile();
             mBinary.Clear();
-            foreach (AsmInst inst in mInsts)
+            foreach (AsmInst i in mInsts)
             {
-                AsmInst i = inst;
                 if (i.InstObj == null)
                     continue;
 
@@ -154,11 +153,10 @@ namespace QuaviVio.AssembleCompiler
                     // label leaves the parameter as its string.
                     if (instinfo.Param1Type == AsmInstruction.ParamType.Address)
                     {
-                        string tmp = (string)i.InstObj.Param1;
-                        foreach (AsmInst inst2 in mInsts)
+                        string label = (string)i.InstObj.Param1;
+                        foreach (AsmInst i2 in mInsts)
                         {
-                            AsmInst i2 = inst2;
-                            if (i2.LineSign == tmp)
+                            if (i2.LineSign == label)
                             {
                                 i.InstObj.Param1 = i2.Address;
                             }
@@ -166,11 +164,10 @@ namespace QuaviVio.AssembleCompiler
                     }
                     else if (instinfo.Param2Type == AsmInstruction.ParamType.Address)
                     {
-                        string tmp = (string)i.InstObj.Param2;
-                        foreach (AsmInst inst2 in mInsts)
+                        string label = (string)i.InstObj.Param2;
+                        foreach (AsmInst i2 in mInsts)
                         {
-                            AsmInst i2 = inst2;
-                            if (i2.LineSign == tmp)
+                            if (i2.LineSign == label)
                             {
                                 i.InstObj.Param2 = i2.Address;
                             }
@@ -180,9 +177,8 @@ namespace QuaviVio.AssembleCompiler
             }
 
             //Second Compile
-            foreach(AsmInst inst in mInsts  )
+            foreach(AsmInst i in mInsts  )
             {
-                AsmInst i = inst;
                 // Label-only and failed lines have no instruction object and add no bytes.
                 if (i.InstObj == null)
                     continue;
