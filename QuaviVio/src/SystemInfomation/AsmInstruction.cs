@@ -109,8 +109,7 @@ namespace QuaviVio.SystemInfomation
             if (strLine.Length > 2) strNote=strLine[2].Trim(new char[]{' ','"','\'','\0'});
             if (strLine.Length > 3) strNotePara1=strLine[3].Trim(new char[]{' ','"','\'','\0'});
             if (strLine.Length > 4) strNotePara2=strLine[4].Trim(new char[]{' ','"','\'','\0'});
-            AsmInstruction asmins = new AsmInstruction(BCode, strName, strNote, strNotePara1, strNotePara2);
-            return asmins;
+            return new AsmInstruction(BCode, strName, strNote, strNotePara1, strNotePara2);
         }
 
         public ushort CodeLen

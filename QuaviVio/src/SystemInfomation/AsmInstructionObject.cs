@@ -180,8 +180,7 @@ namespace QuaviVio.SystemInfomation
         {
             // A single instruction returns itself as a one-element array, so callers can treat
             // single instructions and groups the same way.
-            AsmInstructionObject[] array = new AsmInstructionObject[1] { this };
-            return array;
+            return new AsmInstructionObject[1] { this };
         }
 
         /// <summary>

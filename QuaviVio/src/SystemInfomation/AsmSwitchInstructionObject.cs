@@ -49,11 +49,9 @@ namespace QuaviVio.SystemInfomation
                 string[] objs = strs[i + 1].Split('\\');
                 List<AsmInstructionObject> lst = new List<AsmInstructionObject>();
 
-                AsmInstructionObject inst;
                 foreach (string o in objs)
                 {
-                    inst = new AsmInstructionObject(o);
-                    lst.Add(inst);
+                    lst.Add(new AsmInstructionObject(o));
                 }
                 _switchs[value] = lst;
             }
@@ -186,11 +184,9 @@ namespace QuaviVio.SystemInfomation
             AsmInstructionObject[] objs = GetObjects();
             if (objs == null)
                 return bys.ToArray();
-            byte[] dt;
             foreach (AsmInstructionObject inst in objs)
             {
-                dt = inst.ToBytes();
-                bys.AddRange(dt);
+                bys.AddRange(inst.ToBytes());
             }
             return bys.ToArray();
         }
