@@ -168,7 +168,7 @@ namespace QuaviVio.SystemInfomation
                 return _strParam2;
             else if(GetParamType(_strParam2) == ParamType.Value)
             {
-                return Convert.ToUInt16(value).ToString();
+                return value.ToString();
             }
             return "";
         }

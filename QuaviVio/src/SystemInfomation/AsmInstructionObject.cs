@@ -379,9 +379,9 @@ namespace QuaviVio.SystemInfomation
                     // Short line labels get a tab after the colon so the listing columns stay
                     // aligned; labels of 8 or more characters get none.
                     if (_strLineNo.Length < 8)
-                        instString = _strLineNo.ToString() + ":\t";
+                        instString = _strLineNo + ":\t";
                     else
-                        instString = _strLineNo.ToString() + ":";
+                        instString = _strLineNo + ":";
                 }
                 else
                     instString += "\t";
@@ -412,7 +412,7 @@ namespace QuaviVio.SystemInfomation
         {
             // The buffer size comes from the instruction's CodeLen, so it must cover the opcode
             // plus the widths of both operands, or CopyTo throws.
-            byte[] array = new byte[(int)_info.CodeLen];
+            byte[] array = new byte[_info.CodeLen];
             array[0] = _info.CommandCode;
 
             int idx = 1;

@@ -24,7 +24,7 @@ namespace QuaviVio.SystemInfomation
             {
                 throw (new Exception("Invalid switch format"));
             }
-            _switchs = new Dictionary<int, System.Collections.Generic.List<QuaviVio.SystemInfomation.AsmInstructionObject>>();
+            _switchs = new Dictionary<int, List<AsmInstructionObject>>();
 
             // Fields are '|'-separated: [0] header, [1] key name, then value/list pairs whose
             // instructions are split by '\'. Example: "$SWITCH|K|1|A\B|2|C" gives case 1 with two

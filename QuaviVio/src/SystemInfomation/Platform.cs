@@ -49,7 +49,7 @@ namespace QuaviVio.SystemInfomation
                 }
                 _platform._globalVarCount = cfg.GetValue<int>("Platform", "GlobalVarCount");
                 _platform._localVarCount = cfg.GetValue<int>("Platform", "LocalVarCount");
-                _platform._bSupportInterrupt = cfg.GetValue<int>("Platform", "SupportInterrupt") == 0 ? false : true;
+                _platform._bSupportInterrupt = cfg.GetValue<int>("Platform", "SupportInterrupt") != 0;
                 return _platform;
             }
         }
