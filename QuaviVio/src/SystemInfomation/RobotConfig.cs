@@ -949,8 +949,8 @@ namespace QuaviVio.SystemInfomation
             XmlElement root = doc.DocumentElement;
             // GetElementsByTagName searches all descendants, not only direct children of the root.
             // If the same id appears twice, the later element wins.
-            XmlNodeList inputList = root.GetElementsByTagName("Input");
-            foreach (XmlNode node in inputList)
+            XmlNodeList nodes = root.GetElementsByTagName("Input");
+            foreach (XmlNode node in nodes)
             {
                 // An empty element yields an empty string as the name, not null.
                 string name = ((XmlElement)node).InnerText;
@@ -958,32 +958,32 @@ namespace QuaviVio.SystemInfomation
                 if (id >= 0 && id < Platform.Instance.InputCount)
                     robot.SetInputName(id, name);
             }
-            inputList = root.GetElementsByTagName("Output");
-            foreach (XmlNode node in inputList)
+            nodes = root.GetElementsByTagName("Output");
+            foreach (XmlNode node in nodes)
             {
                 string name = ((XmlElement)node).InnerText;
                 int id = Convert.ToInt32(((XmlElement)node).GetAttribute("id"));
                 if (id >= 0 && id < Platform.Instance.OutputCount)
                     robot.SetOutputName(id, name);
             }
-            inputList = root.GetElementsByTagName("Moto");
-            foreach (XmlNode node in inputList)
+            nodes = root.GetElementsByTagName("Moto");
+            foreach (XmlNode node in nodes)
             {
                 string name = ((XmlElement)node).InnerText;
                 int id = Convert.ToInt32(((XmlElement)node).GetAttribute("id"));
                 if (id >= 0 && id < Platform.Instance.MotoCount)
                     robot.SetMotoName(id, name);
             }
-            inputList = root.GetElementsByTagName("GlobalVar");
-            foreach (XmlNode node in inputList)
+            nodes = root.GetElementsByTagName("GlobalVar");
+            foreach (XmlNode node in nodes)
             {
                 string name = ((XmlElement)node).InnerText;
                 int id = Convert.ToInt32(((XmlElement)node).GetAttribute("id"));
                 if (id >= 0 && id < Platform.Instance.GlobalVarCount)
                     robot.SetGlobalVarName(id, name);
             }
-            inputList = root.GetElementsByTagName("LocalVar");
-            foreach (XmlNode node in inputList)
+            nodes = root.GetElementsByTagName("LocalVar");
+            foreach (XmlNode node in nodes)
             {
                 string name = ((XmlElement)node).InnerText;
                 int id = Convert.ToInt32(((XmlElement)node).GetAttribute("id"));
