@@ -109,8 +109,7 @@ namespace QuaviVio.SystemInfomation
             if (strLine.Length > 2) strNote=strLine[2].Trim(new char[]{' ','"','\'','\0'});
             if (strLine.Length > 3) strNotePara1=strLine[3].Trim(new char[]{' ','"','\'','\0'});
             if (strLine.Length > 4) strNotePara2=strLine[4].Trim(new char[]{' ','"','\'','\0'});
-            AsmInstruction asmins = new AsmInstruction(BCode, strName, strNote, strNotePara1, strNotePara2);
-            return asmins;
+            return new AsmInstruction(BCode, strName, strNote, strNotePara1, strNotePara2);
         }
 
         public ushort CodeLen
@@ -169,7 +168,7 @@ namespace QuaviVio.SystemInfomation
                 return _strParam2;
             else if(GetParamType(_strParam2) == ParamType.Value)
             {
-                return Convert.ToUInt16(value).ToString();
+                return value.ToString();
             }
             return "";
         }

@@ -180,8 +180,7 @@ namespace QuaviVio.SystemInfomation
         {
             // A single instruction returns itself as a one-element array, so callers can treat
             // single instructions and groups the same way.
-            AsmInstructionObject[] array = new AsmInstructionObject[1] { this };
-            return array;
+            return new AsmInstructionObject[1] { this };
         }
 
         /// <summary>
@@ -380,9 +379,9 @@ namespace QuaviVio.SystemInfomation
                     // Short line labels get a tab after the colon so the listing columns stay
                     // aligned; labels of 8 or more characters get none.
                     if (_strLineNo.Length < 8)
-                        instString = _strLineNo.ToString() + ":\t";
+                        instString = _strLineNo + ":\t";
                     else
-                        instString = _strLineNo.ToString() + ":";
+                        instString = _strLineNo + ":";
                 }
                 else
                     instString += "\t";
@@ -413,7 +412,7 @@ namespace QuaviVio.SystemInfomation
         {
             // The buffer size comes from the instruction's CodeLen, so it must cover the opcode
             // plus the widths of both operands, or CopyTo throws.
-            byte[] array = new byte[(int)_info.CodeLen];
+            byte[] array = new byte[_info.CodeLen];
             array[0] = _info.CommandCode;
 
             int idx = 1;
