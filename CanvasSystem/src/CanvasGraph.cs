@@ -32,7 +32,7 @@ namespace CanvasSystem {
     /// </summary>
     protected System.Timers.Timer _timer = new System.Timers.Timer(1000 * 60 * 3);    //3分钟自动保存
     protected ToolTip _tooltip = null;
-    protected Point tmpPoint;
+    protected Point dragStartPoint;
     protected bool inDrag;
     protected Size sensitiveSize;
     protected Size _scroll = new Size(0, 0);
@@ -2156,10 +2156,10 @@ namespace CanvasSystem {
       Point posCurrent = posScaled(e.X, e.Y);
 
 
-      if (!tmpPoint.IsEmpty) {//有行为主体
+      if (!dragStartPoint.IsEmpty) {//有行为主体
 
         //行为距离
-        Size ptDis = new Size(posCurrent - new Size(tmpPoint));
+        Size ptDis = new Size(posCurrent - new Size(dragStartPoint));
 
 
 
@@ -2211,7 +2211,7 @@ namespace CanvasSystem {
           // either axis, so small jitter still counts as a click.
           if (!(Math.Abs(ptDis.Width) <= 5 && Math.Abs(ptDis.Height) <= 5))//拖拽条件
           {
-            this.CurrentTool.OnDragStart(tmpPoint, null);//起初化POINT
+            this.CurrentTool.OnDragStart(dragStartPoint, null);//起初化POINT
             _tempDrawCounter = 0;
             _tempDragCounter = 0;
             inDrag = true;
@@ -2235,9 +2235,9 @@ namespace CanvasSystem {
       this._tmpMousePoint = e.Location;
 
       if (e.Button == MouseButtons.Left) {
-        tmpPoint = posScaled(e.X, e.Y);
+        dragStartPoint = posScaled(e.X, e.Y);
 
-        this.CurrentTool.OnMouseDown(tmpPoint);
+        this.CurrentTool.OnMouseDown(dragStartPoint);
       }
 
       if (e.Button == MouseButtons.Right && !inDrag) {
@@ -2273,7 +2273,7 @@ namespace CanvasSystem {
       }
 
       if (e.Button == MouseButtons.Left)
-        tmpPoint = new Point();
+        dragStartPoint = new Point();
     }
 
     private void wndView_MouseDoubleClick(object sender, MouseEventArgs e) {
