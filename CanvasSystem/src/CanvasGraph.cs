@@ -2018,7 +2018,6 @@ namespace CanvasSystem {
       _tempDrawCounter++;
       Rectangle rt = new Rectangle(0, 0, e.ClipRectangle.Width, e.ClipRectangle.Height);
       if (buffer != null) {
-        Graphics bufferclip = e.Graphics;
         //重新绘制背景图片
         if (inDrag && !(this.CurrentTool is LineCreator) && buffer2 != null && buffer2.Height == e.ClipRectangle.Height && buffer2.Width == e.ClipRectangle.Width) {
           ;
@@ -2029,13 +2028,12 @@ namespace CanvasSystem {
             buffer2 = null;
           }
 
-          bufferclip = buffer;
           Rectangle reBuffer = e.ClipRectangle;
           // The redraw area is grown by 30 pixels so that item edges just outside the clip are
           // drawn into the back buffer.
           reBuffer.Inflate(30, 30);
-          bufferclip.SetClip(rectScaled(reBuffer));
-          this.Draw(bufferclip);
+          buffer.SetClip(rectScaled(reBuffer));
+          this.Draw(buffer);
 
           buffer2 = new Bitmap(e.ClipRectangle.Width, e.ClipRectangle.Height, System.Drawing.Imaging.PixelFormat.Format32bppArgb);
           Graphics gr = Graphics.FromImage(buffer2);
@@ -2043,8 +2041,7 @@ namespace CanvasSystem {
           gr.Dispose();
         }
 
-        Rectangle rect = e.ClipRectangle;
-        e.Graphics.DrawImage(buffer2, rect, rt, GraphicsUnit.Pixel);
+        e.Graphics.DrawImage(buffer2, e.ClipRectangle, rt, GraphicsUnit.Pixel);
 
 
         // The selection and move frames are drawn after scaling, on top of the cached image, so
