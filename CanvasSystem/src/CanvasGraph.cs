@@ -53,7 +53,7 @@ namespace CanvasSystem {
 
     #endregion
 
-    Bitmap buffer2;
+    Bitmap imgClip;
     protected int _tempDrawCounter = 0;
     protected int _tempDragCounter = 0;
 
@@ -174,8 +174,8 @@ namespace CanvasSystem {
 
         imgGraph.Dispose();
         buffer.Dispose();
-        if (buffer2 != null)
-          buffer2.Dispose();
+        if (imgClip != null)
+          imgClip.Dispose();
       }
     }
     #region BlockOptimize
@@ -2019,13 +2019,13 @@ namespace CanvasSystem {
       Rectangle rt = new Rectangle(0, 0, e.ClipRectangle.Width, e.ClipRectangle.Height);
       if (buffer != null) {
         //重新绘制背景图片
-        if (inDrag && !(this.CurrentTool is LineCreator) && buffer2 != null && buffer2.Height == e.ClipRectangle.Height && buffer2.Width == e.ClipRectangle.Width) {
+        if (inDrag && !(this.CurrentTool is LineCreator) && imgClip != null && imgClip.Height == e.ClipRectangle.Height && imgClip.Width == e.ClipRectangle.Width) {
           ;
         } else {
 
-          if (buffer2 != null) {
-            buffer2.Dispose();
-            buffer2 = null;
+          if (imgClip != null) {
+            imgClip.Dispose();
+            imgClip = null;
           }
 
           Rectangle reBuffer = e.ClipRectangle;
@@ -2035,13 +2035,13 @@ namespace CanvasSystem {
           buffer.SetClip(rectScaled(reBuffer));
           this.Draw(buffer);
 
-          buffer2 = new Bitmap(e.ClipRectangle.Width, e.ClipRectangle.Height, System.Drawing.Imaging.PixelFormat.Format32bppArgb);
-          Graphics gr = Graphics.FromImage(buffer2);
+          imgClip = new Bitmap(e.ClipRectangle.Width, e.ClipRectangle.Height, System.Drawing.Imaging.PixelFormat.Format32bppArgb);
+          Graphics gr = Graphics.FromImage(imgClip);
           gr.DrawImage(imgGraph, rt, e.ClipRectangle, GraphicsUnit.Pixel);
           gr.Dispose();
         }
 
-        e.Graphics.DrawImage(buffer2, e.ClipRectangle, rt, GraphicsUnit.Pixel);
+        e.Graphics.DrawImage(imgClip, e.ClipRectangle, rt, GraphicsUnit.Pixel);
 
 
         // The selection and move frames are drawn after scaling, on top of the cached image, so
