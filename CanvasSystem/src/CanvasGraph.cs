@@ -105,8 +105,7 @@ namespace CanvasSystem {
 
 
       toolStack = new Stack<OperatorTool>();
-      OperatorTool tool = new RoamTool(this);
-      this.CurrentTool = tool;
+      this.CurrentTool = new RoamTool(this);
 
       CalcDocRect();
 
@@ -311,13 +310,12 @@ namespace CanvasSystem {
     public void StartMove() {
       // The move rectangle is the joined bounds of the visible selected items, grown by 5 pixels
       // each way; it is drawn as a frame during a drag.
-      List<CanvasItem> items = select_items;
       bool bFirst = true;
       int nLeft = 0;
       int nTop = 0;
       int nRight = 0;
       int nBottom = 0;
-      foreach (CanvasItem item in items) {
+      foreach (CanvasItem item in select_items) {
         if (item.Hide) {
           continue;
         }
@@ -1150,11 +1148,9 @@ namespace CanvasSystem {
         }
         updateRegion.Union(item.BoundRect);
       } else {
-        Rectangle rt = DocumentRect;
-        if (!rt.Contains(item.BoundRect))
+        if (!DocumentRect.Contains(item.BoundRect))
           CalcDocRect();
-        Rectangle rf = item.BoundRect;
-        UpdateGraph(rf);
+        UpdateGraph(item.BoundRect);
       }
     }
     public void UpdateGraph(Region rgn) {
@@ -1864,8 +1860,7 @@ namespace CanvasSystem {
         name = name.Substring(name.LastIndexOf('\\') + 1);
       }
       if (this._program == null) {
-        Program prog = new Program(name);
-        _program = prog;
+        _program = new Program(name);
       } else {
         _program.Name = name;
       }
@@ -2339,7 +2334,7 @@ namespace CanvasSystem {
         imgGraph = null;
       }
       //调整缓存
-      imgGraph = new Bitmap((int)(float)window.Width + 1, (int)(float)window.Height + 1, System.Drawing.Imaging.PixelFormat.Format32bppArgb);
+      imgGraph = new Bitmap(window.Width + 1, window.Height + 1, System.Drawing.Imaging.PixelFormat.Format32bppArgb);
       buffer = Graphics.FromImage(imgGraph);
       this.PrepareDC(buffer);
 
