@@ -965,7 +965,6 @@ namespace CanvasSystem {
 
       RectangleF rcf = dc.VisibleClipBounds;
       Rectangle rt = new Rectangle((int)rcf.Left, (int)rcf.Top, (int)rcf.Right - (int)rcf.Left, (int)rcf.Bottom - (int)rcf.Top);
-      Rectangle rtDraw = rt;
       //填写背景色
       SolidBrush sobr = new SolidBrush(Color.FromArgb(240, 240, 240));
       dc.FillRectangle(sobr, rcf);
@@ -1510,7 +1509,6 @@ namespace CanvasSystem {
     /// </summary>
     public bool CalcDocRect() {
       Rectangle rt = ContentRect;
-      Rectangle docRect = rt;
       Rectangle clientRect = rectScaled(new Rectangle(new Point(0, 0), window.Parent.ClientSize));
       // A parent client size of zero would cause a division by zero below, so content size plus
       // 100 is used instead.
@@ -1549,7 +1547,6 @@ namespace CanvasSystem {
     /// </summary>
     /// <param name="offset"></param>
     public void MoveWindow(Size offset) {
-      Rectangle rt = window.ClientRectangle;
 
     }
     public void MoveWindow(Point ptCenter) {
@@ -1563,9 +1560,6 @@ namespace CanvasSystem {
         viewCenter.X = documentRect.Left + rt.Width / 2;
       if (viewCenter.Y - rt.Height / 2 < documentRect.Top)
         viewCenter.Y = documentRect.Top + rt.Height / 2;
-      Size szhf = new Size(rt.Width / 2, rt.Height / 2);
-      Rectangle rt2 = rt;
-      rt2.Offset(viewCenter);
     }
 
     public Rectangle DocumentRect { get { return this.documentRect; } }
