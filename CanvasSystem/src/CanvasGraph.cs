@@ -1068,17 +1068,17 @@ namespace CanvasSystem {
     /// <returns></returns>
     public void Select(Rectangle rt, bool bInclude) {
 
-      List<CanvasItem> item = SelectItemsByRect(rt, bInclude, typeof(ProgUnit));
+      List<CanvasItem> selected = SelectItemsByRect(rt, bInclude, typeof(ProgUnit));
 
 
       //然后，看看如果刚好选中了一条线的起始和结束点所引用的物件，则也要选中这条线
-      if (item != null && item.Count >= 2) {
+      if (selected != null && selected.Count >= 2) {
         foreach (CanvasItem citem in this.items) {
           if (citem is LinkLine) {
             LinkLine line = (LinkLine)citem;
             bool bFirst = false;
             bool bLast = false;
-            foreach (CanvasItem jitem in item) {       //判断线
+            foreach (CanvasItem jitem in selected) {       //判断线
               if (jitem is ProgUnit) {
                 if (bFirst == false) {
                   if (line.StartUnit == jitem) {
@@ -1095,12 +1095,12 @@ namespace CanvasSystem {
               }
             }
             if (bFirst && bLast) {
-              item.Add(line);
+              selected.Add(line);
             }
           }
         }
       }
-      this.SelectedItems = item;
+      this.SelectedItems = selected;
     }
     /// <summary>
     /// 选中制定图形单元，并且会刷新选项卡
@@ -1595,34 +1595,34 @@ namespace CanvasSystem {
     public LinkHandle NearHandle(Point pos, int range) {
 
       LinkHandle retv = null;
-      double m_last = 0;
+      double minDistance = 0;
       Rectangle rt = new Rectangle(pos.X - 5, pos.Y - 5, 10, 10);
       List<CanvasBlock> blocks = GetBlocks(rt, false);
-      List<CanvasItem> items = new List<CanvasItem>();
+      List<CanvasItem> handles = new List<CanvasItem>();
       foreach (CanvasBlock block in blocks) {
         foreach (CanvasItem item in block) {
-          if (items.Contains(item) || !(item is LinkHandle))
+          if (handles.Contains(item) || !(item is LinkHandle))
             continue;
           else
-            items.Add(item);
+            handles.Add(item);
         }
       }
-      if (items.Count == 0) return null;
-      foreach (CanvasItem item in items) {
+      if (handles.Count == 0) return null;
+      foreach (CanvasItem item in handles) {
         if (retv == null) {
           retv = (LinkHandle)item;
-          m_last = CanvasGraph.Distance(retv.Pos, pos);
+          minDistance = CanvasGraph.Distance(retv.Pos, pos);
         } else {
-          if (m_last > CanvasGraph.Distance(item.Pos, pos)) {
+          if (minDistance > CanvasGraph.Distance(item.Pos, pos)) {
             retv = (LinkHandle)item;
-            m_last = CanvasGraph.Distance(retv.Pos, pos);
+            minDistance = CanvasGraph.Distance(retv.Pos, pos);
           }
         }
       }
       // A range of 0 means any distance, but only handles found in the blocks within 5 pixels of
       // the point are ever looked at.
       if (range != 0) {
-        if (range >= m_last) {
+        if (range >= minDistance) {
           return retv;
         } else {
           return null;
@@ -1634,10 +1634,10 @@ namespace CanvasSystem {
 
     public LinkLine NearLine(Point pos) {
       Rectangle rt = new Rectangle(pos.X - 5, pos.Y - 5, 10, 10);
-      List<CanvasItem> item = SelectItemsByRect(rt, false, typeof(LinkLine));
+      List<CanvasItem> lines = SelectItemsByRect(rt, false, typeof(LinkLine));
 
-      if (item != null && item.Count > 0) {
-        return (LinkLine)item[0];
+      if (lines != null && lines.Count > 0) {
+        return (LinkLine)lines[0];
 
       }
 
@@ -1949,18 +1949,18 @@ namespace CanvasSystem {
 
       List<CanvasItem> itemlist = new List<CanvasItem>();
       List<CanvasBlock> blocks = GetBlocks(rect, false);
-      List<CanvasItem> itemdict = new List<CanvasItem>();
+      List<CanvasItem> candidates = new List<CanvasItem>();
       foreach (CanvasBlock block in blocks) {
         foreach (CanvasItem item in block) {
           // The type filter needs an exact type match; a null type accepts every item.
-          if (itemdict.Contains(item) || (itemtype != item.GetType() && itemtype != null))
+          if (candidates.Contains(item) || (itemtype != item.GetType() && itemtype != null))
             continue;
-          itemdict.Add(item);
+          candidates.Add(item);
         }
       }
 
-      //判断itemdict里边的那些图形在矩形里边
-      foreach (CanvasItem item in itemdict) {
+      //判断candidates里边的那些图形在矩形里边
+      foreach (CanvasItem item in candidates) {
         if (item.Hide)
           continue;
         bool bSelected = false;
@@ -2279,12 +2279,12 @@ namespace CanvasSystem {
     /// selected, nothing is removed.
     /// </summary>
     public void RemoveSelected() {
-      List<CanvasItem> items = this.SelectedItems;
-      if (items != null) {
+      List<CanvasItem> selected = this.SelectedItems;
+      if (selected != null) {
 
         this.StartUpdate();
 
-        foreach (CanvasItem item in items) {
+        foreach (CanvasItem item in selected) {
           if (item is ProgUnit) {
             ProgUnit unit = (ProgUnit)item;
 
@@ -2302,7 +2302,7 @@ namespace CanvasSystem {
             }
           }
         }
-        foreach (CanvasItem item in items) {
+        foreach (CanvasItem item in selected) {
           if (item.GetType() == typeof(ProgUnit))
             this.RemoveUnit((ProgUnit)item);
         }
