@@ -1393,11 +1393,11 @@ namespace CanvasSystem {
       // taken away.
       unit.Hide = true;
       unit.InstObject.Remove();
-      LinkHandle input = unit.Input;
+      LinkHandle handle = unit.Input;
       List<LinkLine> linelist = new List<LinkLine>();
       List<LinkHandle> fromhandle = new List<LinkHandle>();
-      if (input != null) {
-        foreach (LinkLine line in input) {
+      if (handle != null) {
+        foreach (LinkLine line in handle) {
           fromhandle.Add(line.DotFrom);
           linelist.Add(line);
         }
@@ -1407,12 +1407,12 @@ namespace CanvasSystem {
         foreach (LinkLine line in linelist) {
           RemoveItem(line);
         }
-        RemoveItem(input);
+        RemoveItem(handle);
       }
 
-      input = unit.MainOutput;
-      if (input != null) {
-        LinkLine line = input.LinkedLine;
+      handle = unit.MainOutput;
+      if (handle != null) {
+        LinkLine line = handle.LinkedLine;
         if (line != null) {
           if (line.EndUnit != null) {
             LinkHandle toHandle = line.EndUnit.Input;
@@ -1426,7 +1426,7 @@ namespace CanvasSystem {
           }
           RemoveItem(line);
         }
-        RemoveItem(input);
+        RemoveItem(handle);
       } else {
         // With no main output, the incoming lines are removed instead of rerouted; those the input
         // handle already took away are not removed twice.
@@ -1436,14 +1436,14 @@ namespace CanvasSystem {
         }
         linelist.Clear();
       }
-      input = unit.SubOutput;
-      if (input != null) {
-        LinkLine line = input.LinkedLine;
+      handle = unit.SubOutput;
+      if (handle != null) {
+        LinkLine line = handle.LinkedLine;
         if (line != null) {
           RemoveItem(line);
-          line.Disconnect(input);
+          line.Disconnect(handle);
         }
-        RemoveItem(input);
+        RemoveItem(handle);
       }
 
 
