@@ -1765,11 +1765,8 @@ namespace CanvasSystem {
           selected.Add(item);
       }
       //已经创建所有的ITEM了
-      Point mouse = this.posScaled(window.PointToClient(new Point(pos.X, pos.Y)));
+      Size pastePos = new Size(this.posScaled(window.PointToClient(pos)));
 
-      Size m_ptOldPos = new Size(mouse.X, mouse.Y);
-
-      List<CanvasItem> newItem = new List<CanvasItem>();
       // Items are created first and loaded in a second pass, so references by id between items
       // resolve no matter what order they appear in.
       foreach (XmlNode xnode in itemList) {
@@ -1778,7 +1775,6 @@ namespace CanvasSystem {
         if (_dict.ContainsKey(ID)) {
           item = _dict[ID];
           if (item != null) {
-            newItem.Add(item);
             item.Load(xele);
           }
         }
@@ -1796,7 +1792,7 @@ namespace CanvasSystem {
       // Pasted items are moved as a selection, so they end up snapped to the grid relative to the
       // drop point.
       this.StartMove();
-      this.MoveSelect(m_ptOldPos - offset);
+      this.MoveSelect(pastePos - offset);
 
       this.EndMove();
     }
