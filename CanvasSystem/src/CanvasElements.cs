@@ -29,13 +29,13 @@ namespace CanvasSystem
         /// </summary>
         public static Rectangle BlockRect(Point pos)
         {
-            int w;
-            int h;
+            int left;
+            int top;
 
-            w = pos.X / CanvasBlock.BlockWidth * CanvasBlock.BlockWidth;
-            h = pos.Y / CanvasBlock.BlockWidth * CanvasBlock.BlockWidth;
+            left = pos.X / CanvasBlock.BlockWidth * CanvasBlock.BlockWidth;
+            top = pos.Y / CanvasBlock.BlockWidth * CanvasBlock.BlockWidth;
 
-            return new Rectangle(w, h, CanvasBlock.BlockWidth, CanvasBlock.BlockWidth);
+            return new Rectangle(left, top, CanvasBlock.BlockWidth, CanvasBlock.BlockWidth);
         }
 
 
