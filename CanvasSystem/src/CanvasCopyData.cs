@@ -30,7 +30,6 @@ namespace CanvasSystem
             root.AppendChild(eleCanvasData);
             root.AppendChild(eleProgData);
 
-            List<CanvasItem> insertedItems = new List<CanvasItem>();
             // Lines add no area. A line is kept only when both of its units are in the selection.
             Rectangle rect = selected[0].BoundRect;
             List<CanvasItem> linkList = new List<CanvasItem>();
@@ -91,8 +90,7 @@ namespace CanvasSystem
                 if (ci is ProgUnit)
                 {
                     ProgUnit unit = (ProgUnit)ci;
-                    XmlElement eleInst = _data.CreateElement("Instruction");
-                    ((ProgUnit)ci).InstObject.Save(eleProgData);
+                    unit.InstObject.Save(eleProgData);
 
                     // A unit's MainOutput, SubOutput and Input are stored as further Item elements
                     // after the unit.
