@@ -32,7 +32,7 @@ namespace CanvasSystem
 
             // Lines add no area. A line is kept only when both of its units are in the selection.
             Rectangle rect = selected[0].BoundRect;
-            List<CanvasItem> linkList = new List<CanvasItem>();
+            List<CanvasItem> copyList = new List<CanvasItem>();
             foreach (CanvasItem item in selected)
             {
                 if (item is LinkLine)
@@ -40,7 +40,7 @@ namespace CanvasSystem
                     LinkLine line = (LinkLine)item;
                     if (selected.Contains(line.StartUnit) && selected.Contains(line.EndUnit))
                     {
-                        linkList.Add(item);
+                        copyList.Add(item);
                     }
                 }
                 else rect = Rectangle.Union(rect, item.BoundRect);
@@ -51,13 +51,13 @@ namespace CanvasSystem
             _offset = new Size(rect.Left, rect.Top);
 
             // Items inside the union on the first item's canvas join the list, without duplicates.
-            List<CanvasItem> ly = selected[0].Canvas.SelectItemsByRect(rect, false, null);
-            foreach (CanvasItem item in ly)
+            List<CanvasItem> inRect = selected[0].Canvas.SelectItemsByRect(rect, false, null);
+            foreach (CanvasItem item in inRect)
             {
-                if (linkList.Contains(item) == false) linkList.Add(item);
+                if (copyList.Contains(item) == false) copyList.Add(item);
             }
             bool blnNeedStoreFCProgram = false;
-            foreach (CanvasItem ci in linkList)
+            foreach (CanvasItem ci in copyList)
             {
                 if (ci == null) continue;
                 if (ci is ProgUnit)
@@ -70,7 +70,7 @@ namespace CanvasSystem
                     ProgUnit sUnit = line.StartUnit;
                     ProgUnit eUnit = line.EndUnit;
                     if (sUnit != null && eUnit != null &&
-                         linkList.Contains(sUnit) && linkList.Contains(eUnit))
+                         copyList.Contains(sUnit) && copyList.Contains(eUnit))
                     {
                         blnNeedStoreFCProgram = true;
                     }
@@ -166,8 +166,8 @@ namespace CanvasSystem
                  Guid nextid = Guid.NewGuid();
                  mapTable.Add(previd, nextid);
             }
-            XmlNodeList firstList = _data.GetElementsByTagName("Item");
-            foreach (XmlNode node in firstList)
+            XmlNodeList itemList = _data.GetElementsByTagName("Item");
+            foreach (XmlNode node in itemList)
             {
                 XmlElement eleItem = (XmlElement)node;
                 Guid previd = new Guid(eleItem.GetAttribute("ID"));
