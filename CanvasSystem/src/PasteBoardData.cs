@@ -59,17 +59,17 @@ namespace CanvasSystem
             }
             _SourceProgress.Save(xroot);
 
-            List<CanvasItem> l = new List<CanvasItem>();
+            List<CanvasItem> copied = new List<CanvasItem>();
             foreach (CanvasItem it in _SourceGraph.AllItems)
             {
                 if (it is ProgUnit)
                 {
-                     ProgUnit ele = ( ProgUnit ) it ;
+                     ProgUnit unit = ( ProgUnit ) it ;
                      // Only blocks, lines and handles of the copied procedure are saved, each
                      // under a fresh Guid so pasted items do not clash with the originals.
-                     if (ele.InstObject.OwnProgress == _SourceProgress)
+                     if (unit.InstObject.OwnProgress == _SourceProgress)
                      {
-                         l.Add(ele);
+                         copied.Add(unit);
                         it.Id =  Guid.NewGuid() ;
                      }
                      
@@ -77,27 +77,27 @@ namespace CanvasSystem
                 {
                     if (((LinkLine)it).InProgress(_SourceProgress)) // 查找是否 源起始单元为要保存的进程
                     {
-                        l.Add(it);
+                        copied.Add(it);
                         it.Id = Guid.NewGuid();
                     }
                 }else if (it is LinkHandle)
                 {
                     if (((LinkHandle)it).InProgress(_SourceProgress)) // 查找是否 源起始单元为要保存的进程
                     {
-                        l.Add(it);
+                        copied.Add(it);
                         it.Id = Guid.NewGuid();
                     }
                 }
             }
-            foreach (CanvasItem it in l)
+            foreach (CanvasItem it in copied)
             {
-                XmlElement unity = _SourceItems.CreateElement("Item");
-                xroot.AppendChild(unity);
-                it.Save(unity);
+                XmlElement eleItem = _SourceItems.CreateElement("Item");
+                xroot.AppendChild(eleItem);
+                it.Save(eleItem);
             }
             // The Guids are cleared and temporary IDs dropped after saving, restoring the source
             // items.
-            foreach (CanvasItem it in l)
+            foreach (CanvasItem it in copied)
             {
                 it.Id = Guid.Empty;
             }
@@ -149,14 +149,14 @@ namespace CanvasSystem
                     subreturn = "Int Return" ;
                 }
 
-                string a = ele.GetAttribute("Type");
+                string type = ele.GetAttribute("Type");
                 // Entry and return markers, including a main procedure's Start and End, are
                 // renamed to match the kind of routine being created.
-                if (a == "Sub Entry" || a == "Int Entry" || a == "Start")
+                if (type == "Sub Entry" || type == "Int Entry" || type == "Start")
                 {
                     ele.SetAttribute("Type", subentry);
                 }
-                if (a == "Sub Return" || a == "Int Return" || a == "End") // 这种情况不存在.
+                if (type == "Sub Return" || type == "Int Return" || type == "End") // 这种情况不存在.
                 {
                     ele.SetAttribute("Type", subreturn);
                 }
