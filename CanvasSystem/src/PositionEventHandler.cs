@@ -10,15 +10,15 @@ namespace CanvasSystem
     public class CanvasEventArgs: EventArgs
     {
         private CanvasEventType eventtype ;
-        private Point mousepos ;
-        private Point tmppos ;
+        private Point mainpos ;
+        private Point subpos ;
         private CanvasItem[] selitems ;
         public CanvasEventArgs(CanvasEventType t,
                     Point pos1, Point pos2, CanvasItem[] items)
         {
             eventtype = t ;
-            mousepos = pos1 ;
-            tmppos = pos2 ;
+            mainpos = pos1 ;
+            subpos = pos2 ;
 
             // The array is copied so later changes by the caller are not seen; a null items
             // argument throws here.
@@ -28,14 +28,14 @@ namespace CanvasSystem
         {
             get
             {
-                return mousepos ;
+                return mainpos ;
             }
         }
         public Point SubPos
         {
             get
             {
-                return tmppos ;
+                return subpos ;
             }
         }
         public CanvasEventType Type
