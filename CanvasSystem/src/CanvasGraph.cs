@@ -32,7 +32,7 @@ namespace CanvasSystem {
     /// </summary>
     protected System.Timers.Timer _timer = new System.Timers.Timer(1000 * 60 * 3);    //3分钟自动保存
     protected ToolTip _tooltip = null;
-    protected Point tmpPoint;
+    protected Point dragStartPoint;
     protected bool inDrag;
     protected Size sensitiveSize;
     protected Size _scroll = new Size(0, 0);
@@ -53,7 +53,7 @@ namespace CanvasSystem {
 
     #endregion
 
-    Bitmap buffer2;
+    Bitmap imgClip;
     protected int _tempDrawCounter = 0;
     protected int _tempDragCounter = 0;
 
@@ -105,8 +105,7 @@ namespace CanvasSystem {
 
 
       toolStack = new Stack<OperatorTool>();
-      OperatorTool tool = new RoamTool(this);
-      this.CurrentTool = tool;
+      this.CurrentTool = new RoamTool(this);
 
       CalcDocRect();
 
@@ -174,8 +173,8 @@ namespace CanvasSystem {
 
         imgGraph.Dispose();
         buffer.Dispose();
-        if (buffer2 != null)
-          buffer2.Dispose();
+        if (imgClip != null)
+          imgClip.Dispose();
       }
     }
     #region BlockOptimize
@@ -311,13 +310,12 @@ namespace CanvasSystem {
     public void StartMove() {
       // The move rectangle is the joined bounds of the visible selected items, grown by 5 pixels
       // each way; it is drawn as a frame during a drag.
-      List<CanvasItem> items = select_items;
       bool bFirst = true;
       int nLeft = 0;
       int nTop = 0;
       int nRight = 0;
       int nBottom = 0;
-      foreach (CanvasItem item in items) {
+      foreach (CanvasItem item in select_items) {
         if (item.Hide) {
           continue;
         }
@@ -967,7 +965,6 @@ namespace CanvasSystem {
 
       RectangleF rcf = dc.VisibleClipBounds;
       Rectangle rt = new Rectangle((int)rcf.Left, (int)rcf.Top, (int)rcf.Right - (int)rcf.Left, (int)rcf.Bottom - (int)rcf.Top);
-      Rectangle rtDraw = rt;
       //填写背景色
       SolidBrush sobr = new SolidBrush(Color.FromArgb(240, 240, 240));
       dc.FillRectangle(sobr, rcf);
@@ -1071,17 +1068,17 @@ namespace CanvasSystem {
     /// <returns></returns>
     public void Select(Rectangle rt, bool bInclude) {
 
-      List<CanvasItem> item = SelectItemsByRect(rt, bInclude, typeof(ProgUnit));
+      List<CanvasItem> selected = SelectItemsByRect(rt, bInclude, typeof(ProgUnit));
 
 
       //然后，看看如果刚好选中了一条线的起始和结束点所引用的物件，则也要选中这条线
-      if (item != null && item.Count >= 2) {
+      if (selected != null && selected.Count >= 2) {
         foreach (CanvasItem citem in this.items) {
           if (citem is LinkLine) {
             LinkLine line = (LinkLine)citem;
             bool bFirst = false;
             bool bLast = false;
-            foreach (CanvasItem jitem in item) {       //判断线
+            foreach (CanvasItem jitem in selected) {       //判断线
               if (jitem is ProgUnit) {
                 if (bFirst == false) {
                   if (line.StartUnit == jitem) {
@@ -1098,12 +1095,12 @@ namespace CanvasSystem {
               }
             }
             if (bFirst && bLast) {
-              item.Add(line);
+              selected.Add(line);
             }
           }
         }
       }
-      this.SelectedItems = item;
+      this.SelectedItems = selected;
     }
     /// <summary>
     /// 选中制定图形单元，并且会刷新选项卡
@@ -1150,11 +1147,9 @@ namespace CanvasSystem {
         }
         updateRegion.Union(item.BoundRect);
       } else {
-        Rectangle rt = DocumentRect;
-        if (!rt.Contains(item.BoundRect))
+        if (!DocumentRect.Contains(item.BoundRect))
           CalcDocRect();
-        Rectangle rf = item.BoundRect;
-        UpdateGraph(rf);
+        UpdateGraph(item.BoundRect);
       }
     }
     public void UpdateGraph(Region rgn) {
@@ -1398,11 +1393,11 @@ namespace CanvasSystem {
       // taken away.
       unit.Hide = true;
       unit.InstObject.Remove();
-      LinkHandle input = unit.Input;
+      LinkHandle handle = unit.Input;
       List<LinkLine> linelist = new List<LinkLine>();
       List<LinkHandle> fromhandle = new List<LinkHandle>();
-      if (input != null) {
-        foreach (LinkLine line in input) {
+      if (handle != null) {
+        foreach (LinkLine line in handle) {
           fromhandle.Add(line.DotFrom);
           linelist.Add(line);
         }
@@ -1412,12 +1407,12 @@ namespace CanvasSystem {
         foreach (LinkLine line in linelist) {
           RemoveItem(line);
         }
-        RemoveItem(input);
+        RemoveItem(handle);
       }
 
-      input = unit.MainOutput;
-      if (input != null) {
-        LinkLine line = input.LinkedLine;
+      handle = unit.MainOutput;
+      if (handle != null) {
+        LinkLine line = handle.LinkedLine;
         if (line != null) {
           if (line.EndUnit != null) {
             LinkHandle toHandle = line.EndUnit.Input;
@@ -1431,7 +1426,7 @@ namespace CanvasSystem {
           }
           RemoveItem(line);
         }
-        RemoveItem(input);
+        RemoveItem(handle);
       } else {
         // With no main output, the incoming lines are removed instead of rerouted; those the input
         // handle already took away are not removed twice.
@@ -1441,14 +1436,14 @@ namespace CanvasSystem {
         }
         linelist.Clear();
       }
-      input = unit.SubOutput;
-      if (input != null) {
-        LinkLine line = input.LinkedLine;
+      handle = unit.SubOutput;
+      if (handle != null) {
+        LinkLine line = handle.LinkedLine;
         if (line != null) {
           RemoveItem(line);
-          line.Disconnect(input);
+          line.Disconnect(handle);
         }
-        RemoveItem(input);
+        RemoveItem(handle);
       }
 
 
@@ -1514,7 +1509,6 @@ namespace CanvasSystem {
     /// </summary>
     public bool CalcDocRect() {
       Rectangle rt = ContentRect;
-      Rectangle docRect = rt;
       Rectangle clientRect = rectScaled(new Rectangle(new Point(0, 0), window.Parent.ClientSize));
       // A parent client size of zero would cause a division by zero below, so content size plus
       // 100 is used instead.
@@ -1553,7 +1547,6 @@ namespace CanvasSystem {
     /// </summary>
     /// <param name="offset"></param>
     public void MoveWindow(Size offset) {
-      Rectangle rt = window.ClientRectangle;
 
     }
     public void MoveWindow(Point ptCenter) {
@@ -1567,9 +1560,6 @@ namespace CanvasSystem {
         viewCenter.X = documentRect.Left + rt.Width / 2;
       if (viewCenter.Y - rt.Height / 2 < documentRect.Top)
         viewCenter.Y = documentRect.Top + rt.Height / 2;
-      Size szhf = new Size(rt.Width / 2, rt.Height / 2);
-      Rectangle rt2 = rt;
-      rt2.Offset(viewCenter);
     }
 
     public Rectangle DocumentRect { get { return this.documentRect; } }
@@ -1605,34 +1595,34 @@ namespace CanvasSystem {
     public LinkHandle NearHandle(Point pos, int range) {
 
       LinkHandle retv = null;
-      double m_last = 0;
+      double minDistance = 0;
       Rectangle rt = new Rectangle(pos.X - 5, pos.Y - 5, 10, 10);
       List<CanvasBlock> blocks = GetBlocks(rt, false);
-      List<CanvasItem> items = new List<CanvasItem>();
+      List<CanvasItem> handles = new List<CanvasItem>();
       foreach (CanvasBlock block in blocks) {
         foreach (CanvasItem item in block) {
-          if (items.Contains(item) || !(item is LinkHandle))
+          if (handles.Contains(item) || !(item is LinkHandle))
             continue;
           else
-            items.Add(item);
+            handles.Add(item);
         }
       }
-      if (items.Count == 0) return null;
-      foreach (CanvasItem item in items) {
+      if (handles.Count == 0) return null;
+      foreach (CanvasItem item in handles) {
         if (retv == null) {
           retv = (LinkHandle)item;
-          m_last = CanvasGraph.Distance(retv.Pos, pos);
+          minDistance = CanvasGraph.Distance(retv.Pos, pos);
         } else {
-          if (m_last > CanvasGraph.Distance(item.Pos, pos)) {
+          if (minDistance > CanvasGraph.Distance(item.Pos, pos)) {
             retv = (LinkHandle)item;
-            m_last = CanvasGraph.Distance(retv.Pos, pos);
+            minDistance = CanvasGraph.Distance(retv.Pos, pos);
           }
         }
       }
       // A range of 0 means any distance, but only handles found in the blocks within 5 pixels of
       // the point are ever looked at.
       if (range != 0) {
-        if (range >= m_last) {
+        if (range >= minDistance) {
           return retv;
         } else {
           return null;
@@ -1644,10 +1634,10 @@ namespace CanvasSystem {
 
     public LinkLine NearLine(Point pos) {
       Rectangle rt = new Rectangle(pos.X - 5, pos.Y - 5, 10, 10);
-      List<CanvasItem> item = SelectItemsByRect(rt, false, typeof(LinkLine));
+      List<CanvasItem> lines = SelectItemsByRect(rt, false, typeof(LinkLine));
 
-      if (item != null && item.Count > 0) {
-        return (LinkLine)item[0];
+      if (lines != null && lines.Count > 0) {
+        return (LinkLine)lines[0];
 
       }
 
@@ -1775,11 +1765,8 @@ namespace CanvasSystem {
           selected.Add(item);
       }
       //已经创建所有的ITEM了
-      Point mouse = this.posScaled(window.PointToClient(new Point(pos.X, pos.Y)));
+      Size pastePos = new Size(this.posScaled(window.PointToClient(pos)));
 
-      Size m_ptOldPos = new Size(mouse.X, mouse.Y);
-
-      List<CanvasItem> newItem = new List<CanvasItem>();
       // Items are created first and loaded in a second pass, so references by id between items
       // resolve no matter what order they appear in.
       foreach (XmlNode xnode in itemList) {
@@ -1788,7 +1775,6 @@ namespace CanvasSystem {
         if (_dict.ContainsKey(ID)) {
           item = _dict[ID];
           if (item != null) {
-            newItem.Add(item);
             item.Load(xele);
           }
         }
@@ -1806,7 +1792,7 @@ namespace CanvasSystem {
       // Pasted items are moved as a selection, so they end up snapped to the grid relative to the
       // drop point.
       this.StartMove();
-      this.MoveSelect(m_ptOldPos - offset);
+      this.MoveSelect(pastePos - offset);
 
       this.EndMove();
     }
@@ -1864,8 +1850,7 @@ namespace CanvasSystem {
         name = name.Substring(name.LastIndexOf('\\') + 1);
       }
       if (this._program == null) {
-        Program prog = new Program(name);
-        _program = prog;
+        _program = new Program(name);
       } else {
         _program.Name = name;
       }
@@ -1960,18 +1945,18 @@ namespace CanvasSystem {
 
       List<CanvasItem> itemlist = new List<CanvasItem>();
       List<CanvasBlock> blocks = GetBlocks(rect, false);
-      List<CanvasItem> itemdict = new List<CanvasItem>();
+      List<CanvasItem> candidates = new List<CanvasItem>();
       foreach (CanvasBlock block in blocks) {
         foreach (CanvasItem item in block) {
           // The type filter needs an exact type match; a null type accepts every item.
-          if (itemdict.Contains(item) || (itemtype != item.GetType() && itemtype != null))
+          if (candidates.Contains(item) || (itemtype != item.GetType() && itemtype != null))
             continue;
-          itemdict.Add(item);
+          candidates.Add(item);
         }
       }
 
-      //判断itemdict里边的那些图形在矩形里边
-      foreach (CanvasItem item in itemdict) {
+      //判断candidates里边的那些图形在矩形里边
+      foreach (CanvasItem item in candidates) {
         if (item.Hide)
           continue;
         bool bSelected = false;
@@ -2018,33 +2003,30 @@ namespace CanvasSystem {
       _tempDrawCounter++;
       Rectangle rt = new Rectangle(0, 0, e.ClipRectangle.Width, e.ClipRectangle.Height);
       if (buffer != null) {
-        Graphics bufferclip = e.Graphics;
         //重新绘制背景图片
-        if (inDrag && !(this.CurrentTool is LineCreator) && buffer2 != null && buffer2.Height == e.ClipRectangle.Height && buffer2.Width == e.ClipRectangle.Width) {
+        if (inDrag && !(this.CurrentTool is LineCreator) && imgClip != null && imgClip.Height == e.ClipRectangle.Height && imgClip.Width == e.ClipRectangle.Width) {
           ;
         } else {
 
-          if (buffer2 != null) {
-            buffer2.Dispose();
-            buffer2 = null;
+          if (imgClip != null) {
+            imgClip.Dispose();
+            imgClip = null;
           }
 
-          bufferclip = buffer;
           Rectangle reBuffer = e.ClipRectangle;
           // The redraw area is grown by 30 pixels so that item edges just outside the clip are
           // drawn into the back buffer.
           reBuffer.Inflate(30, 30);
-          bufferclip.SetClip(rectScaled(reBuffer));
-          this.Draw(bufferclip);
+          buffer.SetClip(rectScaled(reBuffer));
+          this.Draw(buffer);
 
-          buffer2 = new Bitmap(e.ClipRectangle.Width, e.ClipRectangle.Height, System.Drawing.Imaging.PixelFormat.Format32bppArgb);
-          Graphics gr = Graphics.FromImage(buffer2);
+          imgClip = new Bitmap(e.ClipRectangle.Width, e.ClipRectangle.Height, System.Drawing.Imaging.PixelFormat.Format32bppArgb);
+          Graphics gr = Graphics.FromImage(imgClip);
           gr.DrawImage(imgGraph, rt, e.ClipRectangle, GraphicsUnit.Pixel);
           gr.Dispose();
         }
 
-        Rectangle rect = e.ClipRectangle;
-        e.Graphics.DrawImage(buffer2, rect, rt, GraphicsUnit.Pixel);
+        e.Graphics.DrawImage(imgClip, e.ClipRectangle, rt, GraphicsUnit.Pixel);
 
 
         // The selection and move frames are drawn after scaling, on top of the cached image, so
@@ -2156,10 +2138,10 @@ namespace CanvasSystem {
       Point posCurrent = posScaled(e.X, e.Y);
 
 
-      if (!tmpPoint.IsEmpty) {//有行为主体
+      if (!dragStartPoint.IsEmpty) {//有行为主体
 
         //行为距离
-        Size ptDis = new Size(posCurrent - new Size(tmpPoint));
+        Size ptDis = new Size(posCurrent - new Size(dragStartPoint));
 
 
 
@@ -2211,7 +2193,7 @@ namespace CanvasSystem {
           // either axis, so small jitter still counts as a click.
           if (!(Math.Abs(ptDis.Width) <= 5 && Math.Abs(ptDis.Height) <= 5))//拖拽条件
           {
-            this.CurrentTool.OnDragStart(tmpPoint, null);//起初化POINT
+            this.CurrentTool.OnDragStart(dragStartPoint, null);//起初化POINT
             _tempDrawCounter = 0;
             _tempDragCounter = 0;
             inDrag = true;
@@ -2235,9 +2217,9 @@ namespace CanvasSystem {
       this._tmpMousePoint = e.Location;
 
       if (e.Button == MouseButtons.Left) {
-        tmpPoint = posScaled(e.X, e.Y);
+        dragStartPoint = posScaled(e.X, e.Y);
 
-        this.CurrentTool.OnMouseDown(tmpPoint);
+        this.CurrentTool.OnMouseDown(dragStartPoint);
       }
 
       if (e.Button == MouseButtons.Right && !inDrag) {
@@ -2273,7 +2255,7 @@ namespace CanvasSystem {
       }
 
       if (e.Button == MouseButtons.Left)
-        tmpPoint = new Point();
+        dragStartPoint = new Point();
     }
 
     private void wndView_MouseDoubleClick(object sender, MouseEventArgs e) {
@@ -2293,12 +2275,12 @@ namespace CanvasSystem {
     /// selected, nothing is removed.
     /// </summary>
     public void RemoveSelected() {
-      List<CanvasItem> items = this.SelectedItems;
-      if (items != null) {
+      List<CanvasItem> selected = this.SelectedItems;
+      if (selected != null) {
 
         this.StartUpdate();
 
-        foreach (CanvasItem item in items) {
+        foreach (CanvasItem item in selected) {
           if (item is ProgUnit) {
             ProgUnit unit = (ProgUnit)item;
 
@@ -2316,7 +2298,7 @@ namespace CanvasSystem {
             }
           }
         }
-        foreach (CanvasItem item in items) {
+        foreach (CanvasItem item in selected) {
           if (item.GetType() == typeof(ProgUnit))
             this.RemoveUnit((ProgUnit)item);
         }
@@ -2342,7 +2324,7 @@ namespace CanvasSystem {
         imgGraph = null;
       }
       //调整缓存
-      imgGraph = new Bitmap((int)(float)window.Width + 1, (int)(float)window.Height + 1, System.Drawing.Imaging.PixelFormat.Format32bppArgb);
+      imgGraph = new Bitmap(window.Width + 1, window.Height + 1, System.Drawing.Imaging.PixelFormat.Format32bppArgb);
       buffer = Graphics.FromImage(imgGraph);
       this.PrepareDC(buffer);
 
