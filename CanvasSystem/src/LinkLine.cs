@@ -588,11 +588,11 @@ namespace CanvasSystem
 			OnContentPreChange();
 
 			points = null;
-			bool bBranch = dotFrom.Type == LinkHandle.HandleType.MainOuput;
+			bool fromMain = dotFrom.Type == LinkHandle.HandleType.MainOuput;
 			// Lines that do not go right and do not start at a main output take the
 			// obstacle-avoiding route around every unit region. All other lines take the simpler
 			// path.
-			if(StartUnit.GoRight == false && bBranch == false)
+			if(StartUnit.GoRight == false && fromMain == false)
 			{
 				List<Rectangle> rtObstacle = canvas.UnitRegion();
                 // The line is hidden while its path is calculated, likely so that its own old
@@ -604,7 +604,7 @@ namespace CanvasSystem
 			else
 			{
                 Hide = true;
-                points = canvas.CalcLinkPath(dotFrom.Pos, dotTo.Pos, bBranch);
+                points = canvas.CalcLinkPath(dotFrom.Pos, dotTo.Pos, fromMain);
                 Hide = false;
 			}
 			Canvas.UpdateItem(this);
