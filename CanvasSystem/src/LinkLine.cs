@@ -186,16 +186,15 @@ namespace CanvasSystem
 				PointConverter ptc = new PointConverter();
 
                 
-				System.Xml.XmlElement eleTemp = ptList[0] as System.Xml.XmlElement;
+				System.Xml.XmlElement ptsNode = ptList[0] as System.Xml.XmlElement;
 				// With a Count of zero, points stays null and any Point child found next would be
 				// indexed into a null array.
-				int ptsLen = Convert.ToInt32(eleTemp.GetAttribute("Count"));
+				int ptsLen = Convert.ToInt32(ptsNode.GetAttribute("Count"));
                 if (ptsLen > 0)
 				{
                     points = new Point[ptsLen];
 				}
-				System.Xml.XmlNodeList nlt2 = eleTemp.GetElementsByTagName("Point");
-				foreach(System.Xml.XmlNode nodePt in nlt2)
+				foreach(System.Xml.XmlNode nodePt in ptsNode.GetElementsByTagName("Point"))
 				{
 					string ptStr = ((System.Xml.XmlElement)nodePt).InnerText;
 					int index = Convert.ToInt32(((System.Xml.XmlElement)nodePt).GetAttribute("ID"));
