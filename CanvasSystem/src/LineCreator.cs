@@ -64,33 +64,33 @@ namespace CanvasSystem
 				_hEnd = _handle;
 				if(_hStart != null && _hEnd != null)
 				{
-					Progress presgs = null;
+					Progress startProgress = null;
 					if(_hStart.Parent is ProgUnit )
 					{
-						presgs = (_hStart.Parent as ProgUnit).InstObject.OwnProgress;
+						startProgress = (_hStart.Parent as ProgUnit).InstObject.OwnProgress;
 					}
-					Progress sufpregs = null;
+					Progress endProgress = null;
 					if(_hEnd.Parent is ProgUnit)
 					{
-						sufpregs = (_hEnd.Parent as ProgUnit).InstObject.OwnProgress;
+						endProgress = (_hEnd.Parent as ProgUnit).InstObject.OwnProgress;
 					}
 
-					if(presgs != null)
+					if(startProgress != null)
 					{
 						try
 						{
 							List<LinkLine> lines = new List<LinkLine>((_hEnd.Parent as ProgUnit).Input.LinkedLines);
 							bool bLoop = false;
-							List<Instruction> instset = FSFlowLinker.Compile(sufpregs);
+							List<Instruction> instset = FSFlowLinker.Compile(endProgress);
 							// A link between different progresses is allowed only when the
 							// target's instruction does not appear in the compiled target
 							// progress.
-							if(instset.Contains((_hEnd.Parent as ProgUnit).InstObject) == false && presgs != sufpregs)
+							if(instset.Contains((_hEnd.Parent as ProgUnit).InstObject) == false && startProgress != endProgress)
 							{
 								bLoop = true;
 							}
 
-							if(presgs == sufpregs || bLoop == true)
+							if(startProgress == endProgress || bLoop == true)
 							{
 								LinkLine line = new LinkLine(_hStart, _hEnd);
 								Canvas.StartUpdate();
@@ -98,18 +98,18 @@ namespace CanvasSystem
 								line.UpdatePoints();
 								Canvas.EndUpdate();
 								// We need update the model here 
-								if(presgs != sufpregs || sufpregs.IsMain == true)
+								if(startProgress != endProgress || endProgress.IsMain == true)
 								{
-									List<Instruction> instList = FSFlowLinker.Compile(presgs);
-									foreach(Instruction id in instList)
+									List<Instruction> instList = FSFlowLinker.Compile(startProgress);
+									foreach(Instruction inst in instList)
 									{
 										// By now link & instruction created for the newly link
-										if(id.OwnProgress != presgs)
-											id.OwnProgress = presgs;
-										if(id.IsProgressEnd == true)
+										if(inst.OwnProgress != startProgress)
+											inst.OwnProgress = startProgress;
+										if(inst.IsProgressEnd == true)
 										{
-											id.InstType = presgs.InstEnd.InstType;
-											(id as Instruction).View.InstObject = id as Instruction;
+											inst.InstType = startProgress.InstEnd.InstType;
+											inst.View.InstObject = inst;
 										}
 									}
 								}
