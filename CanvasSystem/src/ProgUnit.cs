@@ -338,8 +338,8 @@ namespace CanvasSystem
 
                 dc.DrawImage(_bmpShape, Pos - new Size(BoundRect.Width / 2, BoundRect.Height / 2));
             }
-            String str1 = "Yes";
-            String str2 = "No";
+            String yesText = "Yes";
+            String noText = "No";
             if (null != InstObject)
             {
                 //如果是条件语句，绘制上面的Yes和下面的No
@@ -347,19 +347,19 @@ namespace CanvasSystem
                 {
                     if (InstObject.InstType.Name.Contains("Sensor"))
                     {
-                        str1 = "On";
-                        str2 = "Off";
+                        yesText = "On";
+                        noText = "Off";
                     }
                     // By default the right output is labelled No or Off; with more than one
                     // parameter and Values[0] equal to 1 the labels swap.
-                    String trueText = str2;
-                    String falseText = str1;
+                    String trueText = noText;
+                    String falseText = yesText;
                     if (InstObject.InstType.ParamCount > 1)
                     {
                         if (InstObject.Values[0] == 1)
                         {
-                            trueText = str1;
-                            falseText = str2;
+                            trueText = yesText;
+                            falseText = noText;
                         }
                     }
 
