@@ -52,17 +52,17 @@ namespace CanvasSystem
                 // Handle slots: 0 input, 1 main output, 2 branch output; a slot stays null when
                 // its port is absent.
                 handles[0] = new LinkHandle(this, LinkHandle.HandleType.Input);
-                handles[0].Pos = new Point(InputPos.X, InputPos.Y);
+                handles[0].Pos = InputPos;
             }
             if (info.HasPortNext)
             {
                 handles[1] = new LinkHandle(this, LinkHandle.HandleType.MainOuput);
-                handles[1].Pos = new Point(MainOutputPos.X, MainOutputPos.Y);
+                handles[1].Pos = MainOutputPos;
             }
             if (info.HasPortGo)
             {
                 handles[2] = new LinkHandle(this, LinkHandle.HandleType.SubOutput);
-                handles[2].Pos = new Point(SubOutputPos.X, SubOutputPos.Y);
+                handles[2].Pos = SubOutputPos;
             }
         }
 
@@ -471,7 +471,7 @@ namespace CanvasSystem
                 _ins = value;
                 // Shape, icon and name are copied only when the instruction is not already bound
                 // to this view, so reassigning the same object keeps any custom shape.
-                if (_ins != null && _ins.View!=(InstructionView)this)
+                if (_ins != null && _ins.View!=this)
                 {
                     shape = _ins.InstType.TypeShape;
                     icon = _ins.InstType.TypeIcon;
