@@ -250,7 +250,7 @@ namespace CanvasSystem
                 if (value != shape)
                 {
                     shape = value;
-                    _Text = null;
+                    _bmpText = null;
                     DataChanged();
                 }
             }
@@ -287,7 +287,7 @@ namespace CanvasSystem
                 if (value != icon)
                 {
                     icon = value;
-                    _Text = null;
+                    _bmpText = null;
                     DataChanged();
                 }
             }
@@ -318,7 +318,7 @@ namespace CanvasSystem
             {
                 // The shape bitmap is cached and rebuilt only when the text or style changes, or the
                 // shape or icon is set; a position change alone reuses it.
-                if (Text != _Text || Style != _dsTemp)
+                if (Text != _bmpText || Style != _bmpStyle)
                 {
                     if (null != _bmpShape)
                     {
@@ -332,8 +332,8 @@ namespace CanvasSystem
                     shape.Draw(g, new Point(BoundRect.Width / 2, BoundRect.Height / 2),
                                icon, Text, Style);
                     g.Dispose();
-                    _Text = Text;
-                    _dsTemp = Style;
+                    _bmpText = Text;
+                    _bmpStyle = Style;
                 }
 
                 dc.DrawImage(_bmpShape, Pos - new Size(BoundRect.Width / 2, BoundRect.Height / 2));
@@ -584,9 +584,9 @@ namespace CanvasSystem
         private bool _bRightGo = true;
 
         protected Size _szOffset;
-        private string _Text = "";
+        private string _bmpText = "";
         private Bitmap _bmpShape = null;
-        private DrawStyle _dsTemp = DrawStyle.DrawStyleNorm;
+        private DrawStyle _bmpStyle = DrawStyle.DrawStyleNorm;
 
     }
 }
