@@ -44,21 +44,21 @@ namespace CanvasSystem
             Rectangle rt = new Rectangle(pos.X - 2, pos.Y - 2, 4, 4);
 
             List<CanvasItem> li = Canvas.SelectItemsByRect(rt, false, null);
-            bool hs = false;
+            bool onSelected = false;
             if (li != null)
             {
                 foreach (CanvasItem item in li)
                 {
                     if (item.Selected)
                     {
-                        hs=true;
+                        onSelected=true;
                         break;
                     }
                 }
             }
             // The move starts only if the press landed on an already selected item; otherwise the
             // drag is handed to whatever tool becomes current once this one is cleared.
-            if (hs)
+            if (onSelected)
             {
                 inDrag = true;
                 Canvas.StartMove();
@@ -103,8 +103,6 @@ namespace CanvasSystem
         {
             inDrag = false;
             posLast = new Point();
-
-            List<CanvasItem> szed = Canvas.SelectedItems;
 
             Canvas.EndMove();
 
