@@ -47,18 +47,10 @@ namespace CanvasSystem
         {
             if (ln == null) return;
 
-            ProgUnit unitFrom = ln.StartUnit;
-            ProgUnit unitTo = ln.EndUnit;
-            bool f;
-            f = true;
-
-            if (f)
-            {
-                // Hidden before removal so it is not drawn again even while something still holds
-                // a reference to it.
-                ln.Hide = true;
-                Canvas.RemoveItem(ln);
-            }
+            // Hidden before removal so it is not drawn again even while something still holds
+            // a reference to it.
+            ln.Hide = true;
+            Canvas.RemoveItem(ln);
             Canvas.CurrentTool = null;
         }
 
