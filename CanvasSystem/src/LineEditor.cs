@@ -8,7 +8,7 @@ namespace CanvasSystem
     /// </summary>
     public class LineEditor : OperatorTool
     {
-        protected LinkLine _tmpLine = null;
+        protected LinkLine _activeLine = null;
 
         public LineEditor(CanvasGraph canvas)
             :
@@ -61,19 +61,19 @@ namespace CanvasSystem
         public override void OnMouseMove(Point pos)
         {
             LinkLine line = Canvas.NearLine(pos);
-            if (line != _tmpLine)
+            if (line != _activeLine)
             {
-                if (_tmpLine != null)
+                if (_activeLine != null)
                 {
-                    _tmpLine.Active = false;
-                    _tmpLine.Style = SolleFen.DrawStyle.SelectedFrame;
+                    _activeLine.Active = false;
+                    _activeLine.Style = SolleFen.DrawStyle.SelectedFrame;
                 }
-                _tmpLine = null;
+                _activeLine = null;
             }
-            if ( line !=null  && line != _tmpLine)
+            if ( line !=null  && line != _activeLine)
             {
-                _tmpLine = line;
-                _tmpLine.Active = true;
+                _activeLine = line;
+                _activeLine.Active = true;
             }
         }
         #endregion
