@@ -48,14 +48,11 @@ namespace CanvasSystem
                 Canvas.UpdateGraph(null);
                 if (_line != null)
                 {
-                    ProgUnit unit = _line.StartUnit;
                     // The drop point is moved 30 down so the new block sits below the line's start
                     // block.
                     var p = pos;p.Y += 30;
                     InsertUnits(p);
-               }else{
-
-                }
+               }
             }
 
             public override void OnDragging(Point pos, object data)
