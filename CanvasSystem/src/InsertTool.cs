@@ -189,7 +189,7 @@ namespace CanvasSystem
                             ((ProgUnit)it).InstObject = s;
                             ((ProgUnit)it).Canvas = Canvas;
 
-                            Canvas.Select((CanvasItem)it);
+                            Canvas.Select(it);
 
                             if (hitem == null)
                             {
