@@ -127,40 +127,40 @@ namespace CanvasSystem
             }
             protected void InsertUnits( Point pos)
             {
-                    ProgUnit inPoint;
-                    ProgUnit outPoint;
+                    ProgUnit startUnit;
+                    ProgUnit endUnit;
                     bool IF_only_put_on_left_flag;
 
                 if (_line != null)
                 {
                     Canvas.StartUpdate();
-                    inPoint = _line.StartUnit;
+                    startUnit = _line.StartUnit;
 
-                    Instruction insp = inPoint.InstObject;
-                    outPoint = _line.EndUnit;
+                    Instruction startInst = startUnit.InstObject;
+                    endUnit = _line.EndUnit;
 
-                    Instruction outsp = outPoint.InstObject;
+                    Instruction endInst = endUnit.InstObject;
                     // If the drop is less than the start block's height plus 20 below its top, the
                     // new block is pushed to exactly that gap. Example: top 100, height 40, drop
                     // at 130 becomes 160.
-                    int dy = pos.Y - inPoint.Pos.Y;
-                    if ((dy > 0) && (dy < inPoint.BoundRect.Height + 20))
+                    int dy = pos.Y - startUnit.Pos.Y;
+                    if ((dy > 0) && (dy < startUnit.BoundRect.Height + 20))
                     {
-                        pos.Y = inPoint.Pos.Y + inPoint.BoundRect.Height + 20;
+                        pos.Y = startUnit.Pos.Y + startUnit.BoundRect.Height + 20;
                     }
                     CreateUnits(_ti, pos);
 
-                    if ((insp == null) || (outsp == null)) throw new Exception("Empty ProgUnit!");
+                    if ((startInst == null) || (endInst == null)) throw new Exception("Empty ProgUnit!");
 
                     ProgUnit hitem = null;
-                    ProgUnit oldnod = inPoint;
+                    ProgUnit oldnod = startUnit;
 
                     IF_only_put_on_left_flag = false;
 
                     // Set for a line coming from an IF_CMP_Z block's side output; both branches
                     // below currently create the instruction the same way.
-                    if (insp != null &&
-                        insp.InstClass == QuaviVio.SystemInfomation.InstructionType.IF_CMP_Z &&
+                    if (startInst != null &&
+                        startInst.InstClass == QuaviVio.SystemInfomation.InstructionType.IF_CMP_Z &&
                         !_line.FromMainOut)
                     {
                         IF_only_put_on_left_flag = true;
@@ -176,13 +176,13 @@ namespace CanvasSystem
                         if (it.GetType() == typeof(ProgUnit))
                         {
                             Instruction s = null;
-                            if (oldnod == inPoint && IF_only_put_on_left_flag)
+                            if (oldnod == startUnit && IF_only_put_on_left_flag)
                             {
-                                s = Instruction.Create(insp.OwnProgress, ifpc.Current);
+                                s = Instruction.Create(startInst.OwnProgress, ifpc.Current);
                             }
                             else
                             {
-                                s = Instruction.Create(insp.OwnProgress, ifpc.Current);
+                                s = Instruction.Create(startInst.OwnProgress, ifpc.Current);
                             }
 
                             s.View = ((ProgUnit)it);
@@ -207,7 +207,7 @@ namespace CanvasSystem
 
                     _line.UpdatePoints();
 
-                    LinkLine lastLine = new LinkLine(oldnod.MainOutput, outPoint.Input);
+                    LinkLine lastLine = new LinkLine(oldnod.MainOutput, endUnit.Input);
                     lastLine.Canvas = Canvas;
                     lastLine.UpdatePoints();
                     // An IF_CMP_Z block also gets its side output joined to the same end block, so
@@ -215,20 +215,20 @@ namespace CanvasSystem
                     if( oldnod.InstObject!= null && 
                        oldnod.InstObject.InstClass  == QuaviVio.SystemInfomation.InstructionType.IF_CMP_Z )
                     {
-                        LinkLine subLine = new LinkLine(oldnod.SubOutput, outPoint.Input);
+                        LinkLine subLine = new LinkLine(oldnod.SubOutput, endUnit.Input);
                         subLine.Canvas = Canvas;
                         subLine.UpdatePoints();
                     }
 
                     // 节接近 则移动
                     Rectangle rt = Rectangle.Union(hitem.BoundRect, oldnod.BoundRect);
-                    if (outPoint != null)
+                    if (endUnit != null)
                     {
-                        if (rt.IntersectsWith(outPoint.BoundRect))
+                        if (rt.IntersectsWith(endUnit.BoundRect))
                         {
                             // Lower blocks shift down so the end block's top sits 50 below the new
                             // blocks. Example: bottom 200, end top 180 gives a shift of 70.
-                            Size s = new Size(0, rt.Bottom + 50 - outPoint.BoundRect.Top);
+                            Size s = new Size(0, rt.Bottom + 50 - endUnit.BoundRect.Top);
 
                             // 向下扩展
                             rt.Height = Canvas.DocumentRect.Bottom - rt.Top;
