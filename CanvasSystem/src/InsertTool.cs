@@ -152,8 +152,8 @@ namespace CanvasSystem
 
                     if ((startInst == null) || (endInst == null)) throw new Exception("Empty ProgUnit!");
 
-                    ProgUnit hitem = null;
-                    ProgUnit oldnod = startUnit;
+                    ProgUnit firstUnit = null;
+                    ProgUnit lastUnit = startUnit;
 
                     IF_only_put_on_left_flag = false;
 
@@ -176,7 +176,7 @@ namespace CanvasSystem
                         if (it.GetType() == typeof(ProgUnit))
                         {
                             Instruction s = null;
-                            if (oldnod == startUnit && IF_only_put_on_left_flag)
+                            if (lastUnit == startUnit && IF_only_put_on_left_flag)
                             {
                                 s = Instruction.Create(startInst.OwnProgress, ifpc.Current);
                             }
@@ -191,11 +191,11 @@ namespace CanvasSystem
 
                             Canvas.Select(it);
 
-                            if (hitem == null)
+                            if (firstUnit == null)
                             {
-                                hitem = (ProgUnit)it;
+                                firstUnit = (ProgUnit)it;
                             }
-                            oldnod = ((ProgUnit)it);
+                            lastUnit = ((ProgUnit)it);
                         }
                     }
 
@@ -203,25 +203,25 @@ namespace CanvasSystem
                     _line.Active = false;
                     // The old line is reconnected to the first new block's input, and a new line
                     // joins the last new block's main output to the old end block.
-                    _line.Connect(hitem.Input);
+                    _line.Connect(firstUnit.Input);
 
                     _line.UpdatePoints();
 
-                    LinkLine lastLine = new LinkLine(oldnod.MainOutput, endUnit.Input);
+                    LinkLine lastLine = new LinkLine(lastUnit.MainOutput, endUnit.Input);
                     lastLine.Canvas = Canvas;
                     lastLine.UpdatePoints();
                     // An IF_CMP_Z block also gets its side output joined to the same end block, so
                     // both branches rejoin.
-                    if( oldnod.InstObject!= null && 
-                       oldnod.InstObject.InstClass  == QuaviVio.SystemInfomation.InstructionType.IF_CMP_Z )
+                    if( lastUnit.InstObject!= null && 
+                       lastUnit.InstObject.InstClass  == QuaviVio.SystemInfomation.InstructionType.IF_CMP_Z )
                     {
-                        LinkLine subLine = new LinkLine(oldnod.SubOutput, endUnit.Input);
+                        LinkLine subLine = new LinkLine(lastUnit.SubOutput, endUnit.Input);
                         subLine.Canvas = Canvas;
                         subLine.UpdatePoints();
                     }
 
                     // 节接近 则移动
-                    Rectangle rt = Rectangle.Union(hitem.BoundRect, oldnod.BoundRect);
+                    Rectangle rt = Rectangle.Union(firstUnit.BoundRect, lastUnit.BoundRect);
                     if (endUnit != null)
                     {
                         if (rt.IntersectsWith(endUnit.BoundRect))
@@ -234,8 +234,8 @@ namespace CanvasSystem
                             rt.Height = Canvas.DocumentRect.Bottom - rt.Top;
 
                             var l = Canvas.SelectItemsByRect(rt, false, typeof(ProgUnit));
-                            l.Remove(hitem);
-                            l.Remove(oldnod);
+                            l.Remove(firstUnit);
+                            l.Remove(lastUnit);
                             // Lines are added only when both ends are among the moved blocks, so
                             // links to blocks above are left to stretch.
                             if (l != null && l.Count >= 2)
