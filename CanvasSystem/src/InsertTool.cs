@@ -233,42 +233,42 @@ namespace CanvasSystem
                             // 向下扩展
                             rt.Height = Canvas.DocumentRect.Bottom - rt.Top;
 
-                            var l = Canvas.SelectItemsByRect(rt, false, typeof(ProgUnit));
-                            l.Remove(firstUnit);
-                            l.Remove(lastUnit);
+                            var moved = Canvas.SelectItemsByRect(rt, false, typeof(ProgUnit));
+                            moved.Remove(firstUnit);
+                            moved.Remove(lastUnit);
                             // Lines are added only when both ends are among the moved blocks, so
                             // links to blocks above are left to stretch.
-                            if (l != null && l.Count >= 2)
+                            if (moved != null && moved.Count >= 2)
                             {   // 加回 线
                                 foreach (CanvasItem i in Canvas)
                                 {
                                     if (i is LinkLine)
                                     {
                                         LinkLine ln = (LinkLine)i;
-                                        bool f1 = false, f2 = false;
-                                        foreach (CanvasItem iu in l)
+                                        bool startMoved = false, endMoved = false;
+                                        foreach (CanvasItem iu in moved)
                                         {
                                             if (iu is ProgUnit)
                                             {
-                                                if (!f1 && ln.StartUnit == iu)
+                                                if (!startMoved && ln.StartUnit == iu)
                                                 {
-                                                    f1 = true;
+                                                    startMoved = true;
                                                 }
-                                                if (!f2 && ln.EndUnit == iu)
+                                                if (!endMoved && ln.EndUnit == iu)
                                                 {
-                                                    f2 = true;
+                                                    endMoved = true;
                                                 }
-                                                if (f1 && f2) break;
+                                                if (startMoved && endMoved) break;
                                             }
                                         }
-                                        if (f1 && f2)
+                                        if (startMoved && endMoved)
                                         {
-                                            l.Add(ln);
+                                            moved.Add(ln);
                                         }
                                     }
                                 }
                             }
-                            Canvas.SelectedItems  = l ;
+                            Canvas.SelectedItems  = moved ;
                             Canvas.StartMove();
                             Canvas.MoveSelect(s);
                             Canvas.EndMove();
