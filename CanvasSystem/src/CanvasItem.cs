@@ -321,8 +321,7 @@ namespace CanvasSystem
             if (eleItem.GetAttribute("LockChild") == "yes")
                 lockchild = true;
             // Canvas must be set before Load is called.
-            CanvasItem pi = Canvas.FindItemByID(eleItem.GetAttribute("Parent"));
-            Parent = pi;
+            Parent = Canvas.FindItemByID(eleItem.GetAttribute("Parent"));
             // Locked is set once the parent is known, as an item without one is never locked.
             if (eleItem.GetAttribute("Locked") == "yes")
                 Locked = true;
