@@ -60,10 +60,10 @@ namespace CanvasSystem
 		//从XML获取数据
 		public override void Load(System.Xml.XmlElement eleItem)
 		{
-			CanvasItem cpStart = parent;
+			CanvasItem oldParent = parent;
 			base.Load (eleItem);
 			// Attach to parent if not attach yet
-			if(parent != null && cpStart != parent)
+			if(parent != null && oldParent != parent)
 			{
 				parent.AddChild(this);
 				parent.PositionChanged += _posChangEvent;
