@@ -198,11 +198,11 @@ namespace CanvasSystem
                         // double-click on a loop or branch both edits it and folds or unfolds its
                         // body.
                         Canvas.EditItem(item.InstObject);   //显示编辑对话框
-                        Instruction progInstius = item.InstObject;
-                        if (SystemInfomation.InstructionType.Loop == progInstius.InstClass ||
-                            SystemInfomation.InstructionType.Conditional == progInstius.InstClass)
+                        Instruction inst = item.InstObject;
+                        if (SystemInfomation.InstructionType.Loop == inst.InstClass ||
+                            SystemInfomation.InstructionType.Conditional == inst.InstClass)
                         {
-                            Progress progLoop = progInstius.OwnProgress;
+                            Progress progLoop = inst.OwnProgress;
                             progLoop.Shown = !progLoop.Shown;
                             // Folding changes which units are visible, so the document bounds are
                             // recalculated.
