@@ -48,14 +48,11 @@ namespace CanvasSystem
                 Canvas.UpdateGraph(null);
                 if (_line != null)
                 {
-                    ProgUnit unit = _line.StartUnit;
                     // The drop point is moved 30 down so the new block sits below the line's start
                     // block.
                     var p = pos;p.Y += 30;
                     InsertUnits(p);
-               }else{
-
-                }
+               }
             }
 
             public override void OnDragging(Point pos, object data)
@@ -129,40 +126,40 @@ namespace CanvasSystem
             }
             protected void InsertUnits( Point pos)
             {
-                    ProgUnit inPoint;
-                    ProgUnit outPoint;
+                    ProgUnit startUnit;
+                    ProgUnit endUnit;
                     bool IF_only_put_on_left_flag;
 
                 if (_line != null)
                 {
                     Canvas.StartUpdate();
-                    inPoint = _line.StartUnit;
+                    startUnit = _line.StartUnit;
 
-                    Instruction insp = inPoint.InstObject;
-                    outPoint = _line.EndUnit;
+                    Instruction startInst = startUnit.InstObject;
+                    endUnit = _line.EndUnit;
 
-                    Instruction outsp = outPoint.InstObject;
+                    Instruction endInst = endUnit.InstObject;
                     // If the drop is less than the start block's height plus 20 below its top, the
                     // new block is pushed to exactly that gap. Example: top 100, height 40, drop
                     // at 130 becomes 160.
-                    int dy = pos.Y - inPoint.Pos.Y;
-                    if ((dy > 0) && (dy < inPoint.BoundRect.Height + 20))
+                    int dy = pos.Y - startUnit.Pos.Y;
+                    if ((dy > 0) && (dy < startUnit.BoundRect.Height + 20))
                     {
-                        pos.Y = inPoint.Pos.Y + inPoint.BoundRect.Height + 20;
+                        pos.Y = startUnit.Pos.Y + startUnit.BoundRect.Height + 20;
                     }
                     CreateUnits(_ti, pos);
 
-                    if ((insp == null) || (outsp == null)) throw new Exception("Empty ProgUnit!");
+                    if ((startInst == null) || (endInst == null)) throw new Exception("Empty ProgUnit!");
 
-                    ProgUnit hitem = null;
-                    ProgUnit oldnod = inPoint;
+                    ProgUnit firstUnit = null;
+                    ProgUnit lastUnit = startUnit;
 
                     IF_only_put_on_left_flag = false;
 
                     // Set for a line coming from a CONDITION block's side output; both branches
                     // below currently create the instruction the same way.
-                    if (insp != null &&
-                        insp.InstClass == QuaviVio.SystemInfomation.InstructionType.CONDITION &&
+                    if (startInst != null &&
+                        startInst.InstClass == QuaviVio.SystemInfomation.InstructionType.CONDITION &&
                         !_line.FromMainOut)
                     {
                         IF_only_put_on_left_flag = true;
@@ -178,26 +175,26 @@ namespace CanvasSystem
                         if (it.GetType() == typeof(ProgUnit))
                         {
                             Instruction s = null;
-                            if (oldnod == inPoint && IF_only_put_on_left_flag)
+                            if (lastUnit == startUnit && IF_only_put_on_left_flag)
                             {
-                                s = Instruction.Create(insp.OwnProgress, ifpc.Current);
+                                s = Instruction.Create(startInst.OwnProgress, ifpc.Current);
                             }
                             else
                             {
-                                s = Instruction.Create(insp.OwnProgress, ifpc.Current);
+                                s = Instruction.Create(startInst.OwnProgress, ifpc.Current);
                             }
 
                             s.View = ((ProgUnit)it);
                             ((ProgUnit)it).InstObject = s;
                             ((ProgUnit)it).Canvas = Canvas;
 
-                            Canvas.Select((CanvasItem)it);
+                            Canvas.Select(it);
 
-                            if (hitem == null)
+                            if (firstUnit == null)
                             {
-                                hitem = (ProgUnit)it;
+                                firstUnit = (ProgUnit)it;
                             }
-                            oldnod = ((ProgUnit)it);
+                            lastUnit = ((ProgUnit)it);
                         }
                     }
 
@@ -205,72 +202,72 @@ namespace CanvasSystem
                     _line.Active = false;
                     // The old line is reconnected to the first new block's input, and a new line
                     // joins the last new block's main output to the old end block.
-                    _line.Connect(hitem.Input);
+                    _line.Connect(firstUnit.Input);
 
                     _line.UpdatePoints();
 
-                    LinkLine lastLine = new LinkLine(oldnod.MainOutput, outPoint.Input);
+                    LinkLine lastLine = new LinkLine(lastUnit.MainOutput, endUnit.Input);
                     lastLine.Canvas = Canvas;
                     lastLine.UpdatePoints();
                     // A CONDITION block also gets its side output joined to the same end block, so
                     // both branches rejoin.
-                    if( oldnod.InstObject!= null && 
-                       oldnod.InstObject.InstClass  == QuaviVio.SystemInfomation.InstructionType.CONDITION )
+                    if( lastUnit.InstObject!= null && 
+                       lastUnit.InstObject.InstClass  == QuaviVio.SystemInfomation.InstructionType.CONDITION )
                     {
-                        LinkLine subLine = new LinkLine(oldnod.SubOutput, outPoint.Input);
+                        LinkLine subLine = new LinkLine(lastUnit.SubOutput, endUnit.Input);
                         subLine.Canvas = Canvas;
                         subLine.UpdatePoints();
                     }
 
                     // 节接近 则移动
-                    Rectangle rt = Rectangle.Union(hitem.BoundRect, oldnod.BoundRect);
-                    if (outPoint != null)
+                    Rectangle rt = Rectangle.Union(firstUnit.BoundRect, lastUnit.BoundRect);
+                    if (endUnit != null)
                     {
-                        if (rt.IntersectsWith(outPoint.BoundRect))
+                        if (rt.IntersectsWith(endUnit.BoundRect))
                         {
                             // Lower blocks shift down so the end block's top sits 50 below the new
                             // blocks. Example: bottom 200, end top 180 gives a shift of 70.
-                            Size s = new Size(0, rt.Bottom + 50 - outPoint.BoundRect.Top);
+                            Size s = new Size(0, rt.Bottom + 50 - endUnit.BoundRect.Top);
 
                             // 向下扩展
                             rt.Height = Canvas.DocumentRect.Bottom - rt.Top;
 
-                            var l = Canvas.SelectItemsByRect(rt, false, typeof(ProgUnit));
-                            l.Remove(hitem);
-                            l.Remove(oldnod);
+                            var moved = Canvas.SelectItemsByRect(rt, false, typeof(ProgUnit));
+                            moved.Remove(firstUnit);
+                            moved.Remove(lastUnit);
                             // Lines are added only when both ends are among the moved blocks, so
                             // links to blocks above are left to stretch.
-                            if (l != null && l.Count >= 2)
+                            if (moved != null && moved.Count >= 2)
                             {   // 加回 线
                                 foreach (CanvasItem i in Canvas)
                                 {
                                     if (i is LinkLine)
                                     {
                                         LinkLine ln = (LinkLine)i;
-                                        bool f1 = false, f2 = false;
-                                        foreach (CanvasItem iu in l)
+                                        bool startMoved = false, endMoved = false;
+                                        foreach (CanvasItem iu in moved)
                                         {
                                             if (iu is ProgUnit)
                                             {
-                                                if (!f1 && ln.StartUnit == iu)
+                                                if (!startMoved && ln.StartUnit == iu)
                                                 {
-                                                    f1 = true;
+                                                    startMoved = true;
                                                 }
-                                                if (!f2 && ln.EndUnit == iu)
+                                                if (!endMoved && ln.EndUnit == iu)
                                                 {
-                                                    f2 = true;
+                                                    endMoved = true;
                                                 }
-                                                if (f1 && f2) break;
+                                                if (startMoved && endMoved) break;
                                             }
                                         }
-                                        if (f1 && f2)
+                                        if (startMoved && endMoved)
                                         {
-                                            l.Add(ln);
+                                            moved.Add(ln);
                                         }
                                     }
                                 }
                             }
-                            Canvas.SelectedItems  = l ;
+                            Canvas.SelectedItems  = moved ;
                             Canvas.StartMove();
                             Canvas.MoveSelect(s);
                             Canvas.EndMove();

@@ -186,16 +186,15 @@ namespace CanvasSystem
 				PointConverter ptc = new PointConverter();
 
                 
-				System.Xml.XmlElement eleTemp = ptList[0] as System.Xml.XmlElement;
+				System.Xml.XmlElement ptsNode = ptList[0] as System.Xml.XmlElement;
 				// With a Count of zero, points stays null and any Point child found next would be
 				// indexed into a null array.
-				int ptsLen = Convert.ToInt32(eleTemp.GetAttribute("Count"));
+				int ptsLen = Convert.ToInt32(ptsNode.GetAttribute("Count"));
                 if (ptsLen > 0)
 				{
                     points = new Point[ptsLen];
 				}
-				System.Xml.XmlNodeList nlt2 = eleTemp.GetElementsByTagName("Point");
-				foreach(System.Xml.XmlNode nodePt in nlt2)
+				foreach(System.Xml.XmlNode nodePt in ptsNode.GetElementsByTagName("Point"))
 				{
 					string ptStr = ((System.Xml.XmlElement)nodePt).InnerText;
 					int index = Convert.ToInt32(((System.Xml.XmlElement)nodePt).GetAttribute("ID"));
@@ -588,11 +587,11 @@ namespace CanvasSystem
 			OnContentPreChange();
 
 			points = null;
-			bool bBranch = dotFrom.Type == LinkHandle.HandleType.MainOuput;
+			bool fromMain = dotFrom.Type == LinkHandle.HandleType.MainOuput;
 			// Lines that do not go right and do not start at a main output take the
 			// obstacle-avoiding route around every unit region. All other lines take the simpler
 			// path.
-			if(StartUnit.GoRight == false && bBranch == false)
+			if(StartUnit.GoRight == false && fromMain == false)
 			{
 				List<Rectangle> rtObstacle = canvas.UnitRegion();
                 // The line is hidden while its path is calculated, likely so that its own old
@@ -604,7 +603,7 @@ namespace CanvasSystem
 			else
 			{
                 Hide = true;
-                points = canvas.CalcLinkPath(dotFrom.Pos, dotTo.Pos, bBranch);
+                points = canvas.CalcLinkPath(dotFrom.Pos, dotTo.Pos, fromMain);
                 Hide = false;
 			}
 			Canvas.UpdateItem(this);

@@ -52,17 +52,17 @@ namespace CanvasSystem
                 // Handle slots: 0 input, 1 main output, 2 branch output; a slot stays null when
                 // its port is absent.
                 handles[0] = new LinkHandle(this, LinkHandle.HandleType.Input);
-                handles[0].Pos = new Point(InputPos.X, InputPos.Y);
+                handles[0].Pos = InputPos;
             }
             if (info.HasPortNext)
             {
                 handles[1] = new LinkHandle(this, LinkHandle.HandleType.MainOuput);
-                handles[1].Pos = new Point(MainOutputPos.X, MainOutputPos.Y);
+                handles[1].Pos = MainOutputPos;
             }
             if (info.HasPortGo)
             {
                 handles[2] = new LinkHandle(this, LinkHandle.HandleType.SubOutput);
-                handles[2].Pos = new Point(SubOutputPos.X, SubOutputPos.Y);
+                handles[2].Pos = SubOutputPos;
             }
         }
 
@@ -250,7 +250,7 @@ namespace CanvasSystem
                 if (value != shape)
                 {
                     shape = value;
-                    _Text = null;
+                    _bmpText = null;
                     DataChanged();
                 }
             }
@@ -287,7 +287,7 @@ namespace CanvasSystem
                 if (value != icon)
                 {
                     icon = value;
-                    _Text = null;
+                    _bmpText = null;
                     DataChanged();
                 }
             }
@@ -318,7 +318,7 @@ namespace CanvasSystem
             {
                 // The shape bitmap is cached and rebuilt only when the text or style changes, or the
                 // shape or icon is set; a position change alone reuses it.
-                if (Text != _Text || Style != _dsTemp)
+                if (Text != _bmpText || Style != _bmpStyle)
                 {
                     if (null != _bmpShape)
                     {
@@ -332,14 +332,14 @@ namespace CanvasSystem
                     shape.Draw(g, new Point(BoundRect.Width / 2, BoundRect.Height / 2),
                                icon, Text, Style);
                     g.Dispose();
-                    _Text = Text;
-                    _dsTemp = Style;
+                    _bmpText = Text;
+                    _bmpStyle = Style;
                 }
 
                 dc.DrawImage(_bmpShape, Pos - new Size(BoundRect.Width / 2, BoundRect.Height / 2));
             }
-            String str1 = "Yes";
-            String str2 = "No";
+            String yesText = "Yes";
+            String noText = "No";
             if (null != InstObject)
             {
                 //如果是条件语句，绘制上面的Yes和下面的No
@@ -347,19 +347,19 @@ namespace CanvasSystem
                 {
                     if (InstObject.InstType.Name.Contains("Sensor"))
                     {
-                        str1 = "On";
-                        str2 = "Off";
+                        yesText = "On";
+                        noText = "Off";
                     }
                     // By default the right output is labelled No or Off; with more than one
                     // parameter and Values[0] equal to 1 the labels swap.
-                    String trueText = str2;
-                    String falseText = str1;
+                    String trueText = noText;
+                    String falseText = yesText;
                     if (InstObject.InstType.ParamCount > 1)
                     {
                         if (InstObject.Values[0] == 1)
                         {
-                            trueText = str1;
-                            falseText = str2;
+                            trueText = yesText;
+                            falseText = noText;
                         }
                     }
 
@@ -471,7 +471,7 @@ namespace CanvasSystem
                 _ins = value;
                 // Shape, icon and name are copied only when the instruction is not already bound
                 // to this view, so reassigning the same object keeps any custom shape.
-                if (_ins != null && _ins.View!=(InstructionView)this)
+                if (_ins != null && _ins.View!=this)
                 {
                     shape = _ins.InstType.TypeShape;
                     icon = _ins.InstType.Icon;
@@ -584,9 +584,9 @@ namespace CanvasSystem
         private bool _bRightGo = true;
 
         protected Size _szOffset;
-        private string _Text = "";
+        private string _bmpText = "";
         private Bitmap _bmpShape = null;
-        private DrawStyle _dsTemp = DrawStyle.Regular;
+        private DrawStyle _bmpStyle = DrawStyle.Regular;
 
     }
 }
