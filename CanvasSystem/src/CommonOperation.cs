@@ -173,7 +173,8 @@ namespace CanvasSystem
                 node = node.Next;
             }
             // As in Undo, data is rebuilt only after every item has been replayed, so inserted
-            // items can be reloaded against a canvas where all the other elements are present.
+            // items can be reloaded against a canvas where all the other elements are present;
+            // the edits are loaded again in their order, after the inserts they follow.
             node = this._opList.First;
             while (node != null)
             {
@@ -497,6 +498,14 @@ namespace CanvasSystem
                     {
                         this._itemTemp.Load(this._eleNewItemData);
                         this._canvas.AddItemToBlock(this._itemTemp);
+                    }
+                    // An edit is loaded again after the inserts before it, so one made to an
+                    // inserted item, as a new line's route, is not lost to the insert's data. An
+                    // item removed later in the operation is no longer on the canvas.
+                    else if (this._operationType == OperationType.Modify &&
+                        this._canvas[new Guid(this._eleNewItemData.GetAttribute("ID"))] != null)
+                    {
+                        this.ReDo();
                     }
                 }
             }

@@ -58,6 +58,7 @@ namespace ZenvoNia.Tests
             motor = (ProgUnit)canvas.FindItemByID(id);
             Assert.Same(main.InstEnd, motor.InstObject.NextInst);
             Assert.Same(motor.InstObject, main.InstEnd.LastInst);
+            Assert.NotNull(motor.MainOutput.LinkedLine.Points);
 
             Point at = motor.Pos;
             canvas.SelectedItems = new List<CanvasItem> { motor };
